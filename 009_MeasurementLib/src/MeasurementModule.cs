@@ -15,6 +15,25 @@ namespace MeasurementLib
         int previousScaledValue;
         byte previousOutput;
 
+        /// <summary>
+        /// Allocates the setting and result blocks with a span of 1, no offset, reverse or preset.
+        /// The error markers are the integers GTMonitor's SensorValueCoordinator gives for its
+        /// error, range-over and range-under texts.
+        /// </summary>
+        public unsafe MeasurementModule(bool isInch)
+        {
+            UNKNOWN_ERROR_VALUE = int.MaxValue;
+            OVER_ERROR_VALUE = int.MaxValue - 1;
+            UNDER_ERROR_VALUE = int.MinValue + 1;
+            psSetting = (sCALC_MEAS_SETTING*)NativeMethods.allocate(sizeof(sCALC_MEAS_SETTING));
+            psResult = (sCALC_MEAS_RESULT*)NativeMethods.allocate(sizeof(sCALC_MEAS_RESULT));
+            psSetting->nSpan = NativeMethods.SPAN_ONE;
+            psSetting->nUnknownValue = UNKNOWN_ERROR_VALUE;
+            psSetting->nOverValue = OVER_ERROR_VALUE;
+            psSetting->nUnderValue = UNDER_ERROR_VALUE;
+            IsInch = isInch;
+        }
+
         #region public API
 
         public unsafe int Span
@@ -166,6 +185,26 @@ namespace MeasurementLib
         {
             previousScaledValue = 0;
             psSetting->nOffsetPreset = 0;
+        }
+        /// <summary>
+        /// HI, LO and hysteresis converted back into the device's units: the inverse of the
+        /// preset shift, offset, span, reverse (which swaps HI and LO) and inch conversion.
+        /// </summary>
+        public unsafe ThresholdValues CalcThreshold()
+        {
+            int hi = ToDeviceUnits(psSetting->nHI);
+            int lo = ToDeviceUnits(psSetting->nLO);
+            long hys = (long)psSetting->nHys * NativeMethods.SPAN_ONE / psSetting->nSpan;
+            hys = Math.Abs(IsInch ? NativeMethods.FromInch(hys) : hys);
+            return new ThresholdValues { HI = IsReverse ? lo : hi, LO = IsReverse ? hi : lo, Hysteresis = (int)hys };
+        }
+
+        private unsafe int ToDeviceUnits(int value)
+        {
+            long scaled = psSetting->nOffsetPreset != 0 ? (long)value + psSetting->nOffsetPreset - psSetting->bByPresetOn : value;
+            long raw = (scaled - psSetting->nOffsetSpan) * NativeMethods.SPAN_ONE / psSetting->nSpan;
+            if (IsReverse) raw = -raw;
+            return (int)(IsInch ? NativeMethods.FromInch(raw) : raw);
         }
         #endregion UI execution
         #region algorithm execution
