@@ -7,10 +7,8 @@ using Keyence.AS.GTMonitor.Model.Sensor.Data;
 using Keyence.AS.GTMonitor.Model.Sensor.Types;
 using Keyence.AS.GTMonitor.Common.Extensions;
 using System.Threading.Tasks;
-using Keyence.AS.GTMonitor.Model.Sensor.Settings;
 using System.Threading;
 using System.IO;
-using UsbUnitLib;
 using System.Globalization;
 
 namespace GtMonitorLibrary
@@ -85,7 +83,7 @@ namespace GtMonitorLibrary
 			var device = Device;
 			if (!device.IsConnected)
 			{
-				return device.ConnectAsync(exclusion: false)
+				return device.ConnectAsync(false)
 							 .ContinueWith(task =>
 							 {
 								 // The coordinator is built from the first sensor type before

@@ -333,74 +333,74 @@ namespace Keyence.AS.GTMonitor.Common.Helper
             _level = level;
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogDebug(object value)
         {
             Log(LogLevelType.Debug, value);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogDebug(string format, params object[] args)
         {
             Log(LogLevelType.Debug, format, args);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogInfo(object value)
         {
             Log(LogLevelType.Info, value);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogInfo(string format, params object[] args)
         {
             Log(LogLevelType.Info, format, args);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogWarning(object value)
         {
             Log(LogLevelType.Warning, value);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogWarning(string format, params object[] args)
         {
             Log(LogLevelType.Warning, format, args);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogError(object value)
         {
             Log(LogLevelType.Error, value);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogError(string format, params object[] args)
         {
             Log(LogLevelType.Error, format, args);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogFatal(object value)
         {
             Log(LogLevelType.Fatal, value);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void LogFatal(string format, params object[] args)
         {
             Log(LogLevelType.Fatal, format, args);
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void Log(LogLevelType level, object value)
         {
             // value must not be null; calling ToString on null throws NullReferenceException.
             Log(new LogInfo(level, value.ToString()));
         }
 
-        [System.Runtime.CompilerServices.DynamicSecurityMethod]
+        [DynamicSecurityMethod]
         public void Log(LogLevelType level, string format, params object[] args)
         {
             // string.Format runs on the caller's thread, so format errors reach the caller rather

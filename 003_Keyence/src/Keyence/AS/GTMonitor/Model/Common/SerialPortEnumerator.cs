@@ -31,7 +31,7 @@ namespace Keyence.AS.GTMonitor.Model.Common
         static SerialPortEnumerator()
         {
             var channel = new IpcClientChannel();
-            ChannelServices.RegisterChannel(channel, true);
+            ChannelServices.RegisterChannel(channel, false);
         }
 
         public static IEnumerable<string> GetPortNames()

@@ -113,7 +113,7 @@ namespace Keyence.AS.GTMonitor.Model.Data
             {
                 // Loading errors are logged and then rethrown, so a malformed definition file
                 // makes construction fail.
-                LoggerManager.Logger.LogError("プロジェクトファイルの読み込みエラー : \r\n{1}", exception);
+                LoggerManager.Logger.LogError("プロジェクトファイルの読み込みエラー : \r\n{0}", exception);
                 throw;
             }
         }

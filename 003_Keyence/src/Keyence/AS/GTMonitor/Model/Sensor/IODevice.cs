@@ -87,7 +87,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
             // response holds no device responses.
             return GetErrorStatusAsync(0, CancellationToken.None, 5).ContinueWithSync(task =>
             {
-                if (task.Result != ErrorStatus.Success)
+                if (task.Result != ErrorStatus.None)
                 {
                     return new WriteDataResponse(task.Result, new DeviceResponse[0]);
                 }
@@ -230,7 +230,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                                 // before each output write.
                                 GetErrorStatusAsync(0, token, 30).ContinueWithSync<ErrorStatus, Task>(task =>
                                 {
-                                    if (task.Result != ErrorStatus.Success)
+                                    if (task.Result != ErrorStatus.None)
                                     {
                                         _tokenSource.Cancel(false);
                                         OnErrorOccurred(new ErrorOccurredEventArgs());
@@ -251,7 +251,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                         // error.
                         if (_isTestRun)
                         {
-                            if (Description.SensorDescriptions[0].ErrorStatus == ErrorStatus.Success)
+                            if (Description.SensorDescriptions[0].ErrorStatus == ErrorStatus.None)
                             {
                                 WriteIODataAsync(_ioDeviceSettings).Wait();
                             }

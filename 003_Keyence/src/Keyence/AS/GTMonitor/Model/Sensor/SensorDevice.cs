@@ -211,12 +211,12 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
 
         public Task<WriteDataResponse> WriteSensorDataAsync(DataValueStore sensorData, int sensorNo, IProgress<int> progress = null)
         {
-            return GetErrorStatusAsync(sensorNo)
+            return GetErrorStatusAsync(sensorNo, CancellationToken.None)
                 .ContinueWithSync(task =>
                 {
                     // When the sensor reports any error status, nothing is written and the
                     // response carries an empty reply array.
-                    if (task.Result != ErrorStatus.ErrNone)
+                    if (task.Result != ErrorStatus.None)
                         return new WriteDataResponse(task.Result, new DeviceResponse[0]);
 
                     // A read lock keeps SetSensorLibrary from swapping the library while the write

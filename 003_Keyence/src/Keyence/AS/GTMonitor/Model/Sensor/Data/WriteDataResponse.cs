@@ -30,7 +30,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.Data
                 // Valid only when the status is OK and no response is an error. An empty Responses
                 // counts as valid; a null one throws.
                 return
-                    ErrorStatus == ErrorStatus.OK
+                    ErrorStatus == ErrorStatus.None
                     &&Responses.All(c => !c.IsError);
             }
         }

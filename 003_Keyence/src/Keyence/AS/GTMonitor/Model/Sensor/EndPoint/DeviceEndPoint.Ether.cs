@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Keyence.AS.GTMonitor.Common.Delegate;
 using Keyence.AS.GTMonitor.Common.Extensions;
 using Keyence.AS.GTMonitor.Common.Helper;
 using Keyence.AS.GTMonitor.Model.Common;
@@ -283,7 +282,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 			  topSerialNo = new SingleReadData(response1).ValueText;
 			}
 
-			if (deviceType == DeviceTypes.Head)
+			if (deviceType == DeviceTypes.Sensor)
 			{
 			  response1 = this.SingleReadCommandAsync(0, COMMAND_HEAD_TYPE).Result;
 			  if (!response1.IsError)
@@ -297,7 +296,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 			return new DeviceDescription(ampType, topRevision, topSerialNo, false, Enumerable.Range(0, response.Result.Value.Split(',').Length)
 			  .Select(i =>
 			{
-			  if (deviceType == DeviceTypes.Head)
+			  if (deviceType == DeviceTypes.Sensor)
 			  {
 				response1 = this.SingleReadCommandAsync(i, COMMAND_HEAD_SERIAL).Result;
 				if (!response1.IsError)

@@ -198,7 +198,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                     // another attempt.
                     return TaskEx.RunWithRetry(() =>
                         {
-                            if (deviceType == DeviceTypes.Gt)
+                            if (deviceType == DeviceTypes.Sensor)
                             {
                                 var ampStatusRet = SingleReadCommandAsync(dataNo: COMMAND_AMP_STATUS).Result;
                                 if (ampStatusRet.IsError)
@@ -228,7 +228,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                 })
                 .ContinueWithSync(_ =>
                 {
-                    if (deviceType != DeviceTypes.Gt)
+                    if (deviceType != DeviceTypes.Sensor)
                     {
                         return;
                     }
@@ -276,7 +276,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
                         // Only Gt devices have a head. For other devices the head type and serial
                         // stay empty.
-                        if (deviceType == DeviceTypes.Gt)
+                        if (deviceType == DeviceTypes.Sensor)
                         {
                             ret = SingleReadCommandAsync(dataNo: COMMAND_HEAD_TYPE).Result;
                             if (!ret.IsError)
@@ -290,14 +290,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                             }
                         }
 
-                        return new DeviceDescription(modelName: amplifierType,
-                                                     revision: amplifierRevision,
+                        return new DeviceDescription(ampType: amplifierType,
+                                                     version: amplifierRevision,
                                                      serialNo: amplifierSerialNo,
-                                                     isEthernet: false,
-                                                     deviceInfo: new[] { new SensorDescription(deviceType: headType,
+                                                     isReadOnly: false,
+                                                     sensorDescriptionList: new[] { new SensorDescription(headType: headType,
                                                                                                serialNo: headSerialNo,
                                                                                                range: headRange,
-                                                                                               status: errorStatus) });
+                                                                                               error: errorStatus) });
                     }
                     catch (Exception)
                     {
@@ -325,7 +325,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
             return
                 TaskEx.RunWithRetry(() =>
                 {
-                    if (deviceType == DeviceTypes.Gt)
+                    if (deviceType == DeviceTypes.Sensor)
                     {
                         var headRangeRet = SingleReadCommandAsync(dataNo: COMMAND_HEAD_RANGE).Result;
                         if (headRangeRet.IsError)
@@ -346,7 +346,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                         // come from the same attempt when the restart condition is checked below.
                         errorStatus = GetErrorStatusAsync(retry: 5).Result;
                         // 正常状態でヘッドレンジが000かつヘッドシリアル番号が00000000の場合にエラー
-                        if (errorStatus == ErrorStatus.Normal && headRange == "000" && headSerialNo == "00000000")
+                        if (errorStatus == ErrorStatus.None && headRange == "000" && headSerialNo == "00000000")
                         {
                             throw new InvalidOperationException();
                         }
@@ -358,8 +358,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                     // The restart happens only when the retry failed and the last attempt saw
                     // exactly this unrecognized-head state. Any other failure goes straight on to
                     // normal initialization.
-                    if (deviceType == DeviceTypes.Gt && task.Exception != null &&
-                        errorStatus == ErrorStatus.Normal && headRange == "000" && headSerialNo == "00000000")
+                    if (deviceType == DeviceTypes.Sensor && task.Exception != null &&
+                        errorStatus == ErrorStatus.None && headRange == "000" && headSerialNo == "00000000")
                     {
                         LoggerManager.Logger.LogInfo("センサアンプヘッド認識エラーのためアンプを再起動します");
                         // A failed reset write throws here. That makes the returned task faulted,
@@ -379,7 +379,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                     return SingleWriteCommandAsync(dataNo: COMMAND_AMP_STATUS, value: "0")
                         .ContinueWithSync(_ =>
                         {
-                            if (deviceType != DeviceTypes.Gt)
+                            if (deviceType != DeviceTypes.Sensor)
                             {
                                 return;
                             }
@@ -418,7 +418,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                                     amplifierSerialNo = new SingleReadData(ret).ValueText;
                                 }
 
-                                if (deviceType == DeviceTypes.Gt)
+                                if (deviceType == DeviceTypes.Sensor)
                                 {
                                     ret = SingleReadCommandAsync(dataNo: COMMAND_HEAD_RANGE).Result;
                                     if (ret.IsError)
@@ -446,14 +446,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                                     }
                                 }
 
-                                return new DeviceDescription(modelName: amplifierType,
-                                                                revision: amplifierRevision,
+                                return new DeviceDescription(ampType: amplifierType,
+                                                                version: amplifierRevision,
                                                                 serialNo: amplifierSerialNo,
-                                                                isEthernet: false,
-                                                                deviceInfo: new[] { new SensorDescription(deviceType: headType,
+                                                                isReadOnly: false,
+                                                                sensorDescriptionList: new[] { new SensorDescription(headType: headType,
                                                                                                           serialNo: headSerialNo,
                                                                                                           range: headRange,
-                                                                                                          status: errorStatus) });
+                                                                                                          error: errorStatus) });
                             }
                             catch (Exception)
                             {
@@ -584,7 +584,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
         {
             // Only the first output decides the LED colour. An empty array throws. The same array
             // is passed through unchanged once the LED write completes.
-            return ChangeLedStateCommand(result[0].IsOK ? LedValueType.GreenNormal : LedValueType.RedNormal)
+            return ChangeLedStateCommand(result[0].IsOK ? LedValueType.GreenHold : LedValueType.RedHold)
                         .ContinueWithSync(task => result);
         }
     }

@@ -332,7 +332,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
             // Only the first output decides the LED: OK lights the positive LED, otherwise the
             // negative one. An empty array throws here.
             return ChangeLedStateCommand(
-                result[0].IsOK ? LedValueType.L1PositiveEnable : LedValueType.L1NegativeEnable).ContinueWithSync(task => result);
+                result[0].IsOK ? LedValueType.GreenHold : LedValueType.RedHold).ContinueWithSync(task => result);
         }
 
         public override Task<bool> ToFirmwareUpdateMode()

@@ -1,4 +1,3 @@
-using Keyence.AS.GTMonitor.Common.Config;
 using Keyence.AS.GTMonitor.Common.Extensions;
 using Keyence.AS.GTMonitor.Common.Helper;
 using Keyence.AS.GTMonitor.Model.Sensor.Data;
