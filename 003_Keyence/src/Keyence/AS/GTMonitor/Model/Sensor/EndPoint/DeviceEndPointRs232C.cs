@@ -104,6 +104,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
                     _serialPort.DtrEnable = true;
                     _serialPort.RtsEnable = true;
+                    SerialPortReceivePump.Start(_serialPort);
                 }
                 catch ( Exception )
                 {

@@ -125,6 +125,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                      _serialPort.DiscardOutBuffer();
                      _serialPort.DtrEnable = true;
                      _serialPort.RtsEnable = true;
+                     SerialPortReceivePump.Start(_serialPort);
                  }
                  catch (Exception)
                  {

@@ -1,0 +1,244 @@
+// Stand-in for a GT2 sensor amplifier (USB or RS-232C) or a sensor controller (Ethernet), which
+// are not here. It listens on 127.0.0.1 at the port its settings file names and answers the
+// line protocol (ASCII lines ending in CRLF) from state it keeps: SR,nn,ddd reads a value,
+// SW,nn,ddd,value stores one, AW,ddd,value stores one for every sensor, M0 reads every sensor's
+// current value. Each request and its reply is printed. A serial port is made with socat: pty,raw,echo=0,link=<port> tcp:127.0.0.1:<port>.
+//
+// Settings file, one "key=value" a line ('#' starts a comment):
+//   port=30030                      TCP port on 127.0.0.1
+//   amp-type=GT2-UB1                amplifier type (data 204), amp-serial (205), revision (194),
+//   head-type=GT2-H12               head type (195), head-range (196)
+//   numbering=0                     number of the first sensor: 0 (amplifier, emulator), 1 (controller)
+//   sensor=87654321,1.2345          one line per sensor: head serial (197), value in mm
+//   amplitude=0.01                  values swing by this much (mm) ...
+//   period=2000                     ... over this many milliseconds
+//   set=99,050,1                    any other data value: number, data number, text
+// Dynamic reads sample sensor 0 every <interval 305> ms into a buffer of <size 303> values
+// from the reset (SW 053); 302 reads how many are buffered, 301 sets the read address, 300
+// reads 5 values from it, 306 and 307 the peak and bottom.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace GtDevice
+{
+    internal static class Program
+    {
+        private static readonly object LOCK = new object();
+        private static readonly Dictionary<string, string> DATA = new Dictionary<string, string>();
+        private static readonly List<double> VALUES = new List<double>();
+        private static readonly DateTime START = DateTime.UtcNow;
+        private static double _amplitude;
+        private static double _period = 2000;
+        private static int _numbering;
+        private static DateTime _bufferStart = DateTime.UtcNow;
+
+        private static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: GtDevice.exe <settings file>");
+                return 2;
+            }
+            var port = Load(args[0]);
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Console.WriteLine("GT device stand-in: {0} sensor(s) on 127.0.0.1:{1}", VALUES.Count, port);
+            while (true)
+            {
+                var client = listener.AcceptTcpClient();
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        private static int Load(string path)
+        {
+            var port = 0;
+            var heads = new List<string>();
+            foreach (var raw in File.ReadAllLines(path))
+            {
+                var line = raw.Split('#')[0].Trim();
+                var split = line.IndexOf('=');
+                if (split < 0) continue;
+                var name = line.Substring(0, split).Trim();
+                var value = line.Substring(split + 1).Trim();
+                switch (name)
+                {
+                    case "port": port = int.Parse(value); break;
+                    case "numbering": _numbering = int.Parse(value); break;
+                    case "amplitude": _amplitude = Parse(value); break;
+                    case "period": _period = Parse(value); break;
+                    case "amp-type": DATA["00,204"] = value.PadRight(10); break;
+                    case "amp-serial": DATA["00,205"] = value; break;
+                    case "revision": DATA["00,194"] = value; break;
+                    case "head-type": DATA["00,195"] = value; break;
+                    case "head-range": DATA["00,196"] = value; break;
+                    case "sensor":
+                        var parts = value.Split(',');
+                        heads.Add(parts[0].Trim());
+                        VALUES.Add(Parse(parts[1]));
+                        break;
+                    case "set":
+                        var fields = value.Split(new[] { ',' }, 3);
+                        DATA[Key(int.Parse(fields[0]), int.Parse(fields[1]))] = fields[2];
+                        break;
+                }
+            }
+            for (var i = 0; i < heads.Count; i++)
+            {
+                var no = i + _numbering;
+                Default(Key(no, 197), heads[i]);
+                Default(Key(no, 6), "+000000000");
+                Default(Key(no, 195), Get(Key(0, 195)) ?? "GT2-H12");
+                Default(Key(no, 196), Get(Key(0, 196)) ?? "012");
+            }
+            Default(Key(0, 48), "4");
+            Default(Key(0, 305), "01");
+            Default(Key(0, 303), "0100");
+            Default(Key(0, 301), "0000");
+            return port;
+        }
+
+        private static void Serve(TcpClient client)
+        {
+            client.NoDelay = true;
+            using (client)
+            using (var stream = client.GetStream())
+            using (var reader = new StreamReader(stream, Encoding.ASCII))
+            {
+                try
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        if (line.Length == 0) continue;
+                        string reply;
+                        lock (LOCK) reply = Answer(line);
+                        Console.WriteLine("{0} -> {1}", line, reply);
+                        var bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
+                        stream.Write(bytes, 0, bytes.Length);
+                        // One reply per segment: the Ethernet client reads one line per read.
+                        Thread.Sleep(2);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private static string Answer(string line)
+        {
+            var fields = line.Split(',');
+            var command = fields[0];
+            try
+            {
+                switch (command)
+                {
+                    case "M0":
+                        return "M0," + string.Join(",", Enumerable.Range(0, VALUES.Count).Select(i => Format(ValueAt(i, DateTime.UtcNow))).ToArray());
+                    case "SR":
+                        {
+                            var key = Key(int.Parse(fields[1]), int.Parse(fields[2]));
+                            var value = Read(int.Parse(fields[1]), int.Parse(fields[2])) ?? Get(key);
+                            return value == null ? "ER,SR,20" : string.Format("SR,{0},{1},{2}", fields[1], fields[2], value);
+                        }
+                    case "SW":
+                        {
+                            var no = int.Parse(fields[1]);
+                            var dataNo = int.Parse(fields[2]);
+                            var value = string.Join(",", fields.Skip(3).ToArray());
+                            if (fields.Length < 4 || !Write(no, dataNo, value)) return "ER,SW,22";
+                            return string.Format("SW,{0},{1}", fields[1], fields[2]);
+                        }
+                    case "AW":
+                        {
+                            var dataNo = int.Parse(fields[1]);
+                            for (var i = 0; i < VALUES.Count; i++) Write(i + _numbering, dataNo, fields[2]);
+                            return string.Format("AW,{0}", fields[1]);
+                        }
+                }
+            }
+            catch (Exception)
+            {
+                return "ER," + command + ",22";
+            }
+            return "ER," + command + ",00";
+        }
+
+        /// <summary>Values computed at read time: the dynamic-read buffer.</summary>
+        private static string Read(int no, int dataNo)
+        {
+            if (no != 0) return null;
+            switch (dataNo)
+            {
+                case 302: return Buffered().Length.ToString(CultureInfo.InvariantCulture);
+                case 300:
+                    var start = int.Parse(Get(Key(0, 301)));
+                    return string.Join(",", Buffered().Skip(start).Concat(Enumerable.Repeat(0.0, 5)).Take(5).Select(Plain).ToArray());
+                case 306: return Plain(Buffered().DefaultIfEmpty(0).Max());
+                case 307: return Plain(Buffered().DefaultIfEmpty(0).Min());
+            }
+            return null;
+        }
+
+        private static bool Write(int no, int dataNo, string value)
+        {
+            if (dataNo == 303 && int.Parse(value) > 3600) return false;
+            if (dataNo == 53 && value == "1") _bufferStart = DateTime.UtcNow;
+            DATA[Key(no, dataNo)] = value;
+            return true;
+        }
+
+        private static double[] Buffered()
+        {
+            var interval = Math.Max(1, int.Parse(Get(Key(0, 305))));
+            var size = int.Parse(Get(Key(0, 303)));
+            var count = (int)Math.Min(size, (DateTime.UtcNow - _bufferStart).TotalMilliseconds / interval);
+            return Enumerable.Range(0, count).Select(k => ValueAt(0, _bufferStart.AddMilliseconds(k * interval))).ToArray();
+        }
+
+        private static double ValueAt(int sensor, DateTime time)
+        {
+            var t = (time - START).TotalMilliseconds;
+            return Math.Round(VALUES[sensor] + _amplitude * Math.Sin(2 * Math.PI * t / _period), 4);
+        }
+
+        private static string Format(double value)
+        {
+            return (value < 0 ? "-" : "+") + Math.Abs(value).ToString("000.0000", CultureInfo.InvariantCulture);
+        }
+
+        private static string Plain(double value)
+        {
+            return value.ToString("0.0000", CultureInfo.InvariantCulture);
+        }
+
+        private static double Parse(string text)
+        {
+            return double.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        private static string Key(int no, int dataNo)
+        {
+            return string.Format("{0:00},{1:000}", no, dataNo);
+        }
+
+        private static string Get(string key)
+        {
+            string value;
+            return DATA.TryGetValue(key, out value) ? value : null;
+        }
+
+        private static void Default(string key, string value)
+        {
+            if (!DATA.ContainsKey(key)) DATA[key] = value;
+        }
+    }
+}
