@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using GtMonitorLibrary;
+using Xunit;
+
+namespace Tortavik.Tests {
+    /// <summary>Every job of the library, through GtLibrary and the IDLUnit, against the device stand-in.</summary>
+    public class GtLibraryTests {
+        private const int Emu1Port = 30031;
+        private static readonly string[] Amp = {
+            "amp-type=GT2-UB1", "amp-serial=11112222", "revision=1.00", "head-type=GT2-H12", "head-range=012",
+            "set=00,040,2",
+        };
+
+        private static GtStandIn UsbAmp(int port, bool pty, string headSerial, string value = "1.2345") {
+            return new GtStandIn(port, pty, Amp.Concat(new[] { "sensor=" + headSerial + "," + value }).ToArray());
+        }
+
+        private static void UsbPorts(params string[] ports) {
+            Environment.SetEnvironmentVariable("GT_USB_AMP_PORTS", string.Join(",", ports));
+        }
+
+        private static ErrorType Error(Action action) {
+            return Assert.Throws<GtLibraryException>(() => action()).ErrorType;
+        }
+
+        [Fact]
+        public void GetUsbAmpIdsListsEmulatedAndSerialAmplifiers() {
+            using(GtStandIn emulated = UsbAmp(Emu1Port, false, "87654321"))
+            using(GtStandIn serial = UsbAmp(0, true, "55556666")) {
+                UsbPorts("EMU1", serial.PtyPath);
+                Assert.Equal(new[] { "87654321-000-GT2-H12", "55556666-012-GT2-H12" }, GtLibrary.GetUsbAmpIds());
+            }
+        }
+
+        [Fact]
+        public void ConnectUsbAmpOverASerialPortReadsRawValues() {
+            using(GtStandIn serial = UsbAmp(0, true, "55556666", "-2.5")) {
+                UsbPorts(serial.PtyPath);
+                using(IDLUnit unit = GtLibrary.ConnectUsbAmp("55556666-012-GT2-H12")) {
+                    Assert.Equal("55556666-012-GT2-H12", unit.GetUsbId());
+                    Assert.Equal(new[] { -25000 }, unit.GetRawValues());
+                }
+                Assert.Contains("SW,00,048,0", serial.Requests);
+            }
+        }
+
+        [Fact]
+        public void RawValuesFollowTheDevice() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                Assert.Equal("87654321-000-GT2-H12", unit.GetUsbId());
+                Assert.Equal(new[] { 12345 }, unit.GetRawValues());
+            }
+        }
+
+        [Fact]
+        public void SamplingPeriodIsReadAndWritten() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                Assert.Equal(SamplingPeriod.SamplingPeriod_x10, unit.GetSamplingPeriod(0));
+                unit.SetSamplingPeriod(0, SamplingPeriod.SamplingPeriod_x500);
+                Assert.Equal(SamplingPeriod.SamplingPeriod_x500, unit.GetSamplingPeriod(0));
+                Assert.Contains("SW,00,040,4", amp.Requests);
+            }
+        }
+
+        [Fact]
+        public void InitialResetWritesZeroThenOne() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                unit.InitialReset();
+                string[] requests = amp.Requests;
+                int zero = Array.IndexOf(requests, "SW,00,054,0");
+                Assert.True(zero >= 0 && requests[zero + 1] == "SW,00,054,1", string.Join("\n", requests));
+            }
+        }
+
+        [Fact]
+        public void RunTimeReadingCountsTheReadsDone() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                int before = amp.Requests.Count(c => c == "M0");
+                int count = unit.RunTimeReading(300);
+                Assert.True(count > 0);
+                Assert.InRange(amp.Requests.Count(c => c == "M0") - before, count, count + 1);
+            }
+        }
+
+        [Fact]
+        public void DynamicReadsGiveTheBufferedValues() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321", "0.5"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                unit.SetDynamicReadParameter(true, 10, 2);
+                unit.ResetDynamicReads();
+                System.Threading.Thread.Sleep(100);
+                Assert.Equal(10, unit.GetDynamicReadBufferingAddress());
+                Assert.Equal(Enumerable.Repeat(5000, 10).ToArray(), unit.GetDynamicReads(0, 10));
+                Assert.Equal(5000, unit.GetDynamicReadPeakValue());
+                Assert.Equal(5000, unit.GetDynamicReadBottomValue());
+                Assert.Contains("SW,00,305,02", amp.Requests);
+                Assert.Contains("SW,00,303,0010", amp.Requests);
+                Assert.Contains("SW,00,304,1", amp.Requests);
+                Assert.Contains("SW,00,301,0005", amp.Requests);
+            }
+        }
+
+        [Fact]
+        public void DynamicReadParametersAreChecked() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
+            using(IDLUnit unit = ConnectEmu1()) {
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.SetDynamicReadParameter(true, 3601, 1)));
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.SetDynamicReadParameter(true, 10, 11)));
+                unit.SetDynamicReadParameter(false, 10, 1);
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.GetDynamicReads(0, 7)));
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.GetDynamicReads(0, 15)));
+            }
+        }
+
+        [Fact]
+        public void DisconnectEndsTheUnitAndFreesTheConnectionType() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321")) {
+                IDLUnit unit = ConnectEmu1();
+                unit.Disconnect();
+                Assert.Equal(ErrorType.ConnectionError, Error(() => unit.GetRawValues()));
+                unit.Dispose();
+                System.Threading.Thread.Sleep(200);
+                Assert.Equal(new[] { "87654321-000-GT2-H12" }, GtLibrary.GetUsbAmpIds());
+            }
+        }
+
+        [Fact]
+        public void ConnectUsbAmpRefusesAnUnknownSerialAndASecondConnectionType() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321")) {
+                UsbPorts("EMU1");
+                Assert.Equal(ErrorType.ParameterError, Error(() => GtLibrary.ConnectUsbAmp("00000000-000-GT2-H12")));
+                using(IDLUnit unit = ConnectEmu1()) {
+                    Assert.Equal(ErrorType.ConnectionTypeError, Error(() => GtLibrary.GetUsbAmpIds()));
+                    Assert.Equal(ErrorType.ConnectionTypeError, Error(() => GtLibrary.ConnectEther("127.0.0.1", 1, 1)));
+                }
+            }
+        }
+
+        [Fact]
+        public void ConnectRs232CCountsUnitsAndRefusesDynamicReads() {
+            using(GtStandIn unitDevice = new GtStandIn(0, true, "set=99,050,1", "set=99,060,16920", "set=99,061,16920",
+                      "sensor=1,0.1", "sensor=2,0.2")) {
+                Assert.Equal(ErrorType.UnitNumberError, Error(() => GtLibrary.ConnectRs232C(unitDevice.PtyPath, 3, BaudRateType.bps9600, ParityType.None, DataBitsType.Eight)));
+                using(IDLUnit unit = GtLibrary.ConnectRs232C(unitDevice.PtyPath, 2, BaudRateType.bps9600, ParityType.None, DataBitsType.Eight)) {
+                    Assert.Equal(new[] { 1000, 2000 }, unit.GetRawValues());
+                    Assert.Equal(ErrorType.ConnectionTypeError, Error(() => unit.GetDynamicReadBufferingAddress()));
+                    Assert.Equal(ErrorType.ConnectionTypeError, Error(() => unit.ResetDynamicReads()));
+                }
+            }
+        }
+
+        [Fact]
+        public void ConnectEtherReadsTheControllersSensors() {
+            using(GtStandIn controller = new GtStandIn(0, false, "numbering=1", "sensor=1,0.1", "sensor=2,-0.2",
+                      "set=01,193,+000004006", "set=02,193,+000004010", "set=01,033,+000000000", "set=02,033,+000000000")) {
+                Assert.Equal(ErrorType.UnitNumberError, Error(() => GtLibrary.ConnectEther("127.0.0.1", controller.Port, 1)));
+                using(IDLUnit unit = GtLibrary.ConnectEther("127.0.0.1", controller.Port, 2)) {
+                    Assert.Equal("127.0.0.1:" + controller.Port + "-0", unit.GetUsbId());
+                    Assert.Equal(new[] { 1000, -2000 }, unit.GetRawValues());
+                    unit.InitialReset();
+                    Assert.Contains("SW,01,005,+000000001", controller.Requests);
+                    Assert.Equal(ErrorType.ConnectionTypeError, Error(() => unit.GetDynamicReadPeakValue()));
+                }
+            }
+        }
+
+        private static IDLUnit ConnectEmu1() {
+            UsbPorts("EMU1");
+            return GtLibrary.ConnectUsbAmp("87654321-000-GT2-H12");
+        }
+    }
+}
