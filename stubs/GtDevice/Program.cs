@@ -13,6 +13,7 @@
 //   amplitude=0.01                  values swing by this much (mm) ...
 //   period=2000                     ... over this many milliseconds
 //   set=99,050,1                    any other data value: number, data number, text
+//   refuse=00,305                   a data value whose writes the device refuses (ER reply)
 // Dynamic reads sample sensor 0 every <interval 305> ms into a buffer of <size 303> values
 // from the reset (SW 053); 302 reads how many are buffered, 301 sets the read address, 300
 // reads 5 values from it, 306 and 307 the peak and bottom.
@@ -33,6 +34,7 @@ namespace GtDevice
         private static readonly object LOCK = new object();
         private static readonly Dictionary<string, string> DATA = new Dictionary<string, string>();
         private static readonly List<double> VALUES = new List<double>();
+        private static readonly HashSet<string> REFUSED = new HashSet<string>();
         private static readonly DateTime START = DateTime.UtcNow;
         private static double _amplitude;
         private static double _period = 2000;
@@ -83,6 +85,10 @@ namespace GtDevice
                         var parts = value.Split(',');
                         heads.Add(parts[0].Trim());
                         VALUES.Add(Parse(parts[1]));
+                        break;
+                    case "refuse":
+                        var refused = value.Split(',');
+                        REFUSED.Add(Key(int.Parse(refused[0]), int.Parse(refused[1])));
                         break;
                     case "set":
                         var fields = value.Split(new[] { ',' }, 3);
@@ -190,7 +196,7 @@ namespace GtDevice
 
         private static bool Write(int no, int dataNo, string value)
         {
-            if (dataNo == 303 && int.Parse(value) > 3600) return false;
+            if (REFUSED.Contains(Key(no, dataNo)) || (dataNo == 303 && int.Parse(value) > 3600)) return false;
             if (dataNo == 53 && value == "1") _bufferStart = DateTime.UtcNow;
             DATA[Key(no, dataNo)] = value;
             return true;

@@ -118,6 +118,15 @@ namespace Tortavik.Tests {
         }
 
         [Fact]
+        public void RefusedDynamicReadWritesAreParameterErrors() {
+            using(GtStandIn amp = new GtStandIn(Emu1Port, false, Amp.Concat(new[] { "sensor=87654321,1.0", "refuse=00,305", "refuse=00,053" }).ToArray()))
+            using(IDLUnit unit = ConnectEmu1()) {
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.SetDynamicReadParameter(true, 10, 1)));
+                Assert.Equal(ErrorType.ParameterError, Error(() => unit.ResetDynamicReads()));
+            }
+        }
+
+        [Fact]
         public void DisconnectEndsTheUnitAndFreesTheConnectionType() {
             using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321")) {
                 IDLUnit unit = ConnectEmu1();

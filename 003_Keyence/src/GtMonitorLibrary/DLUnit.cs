@@ -326,6 +326,10 @@ namespace GtMonitorLibrary
 				var res3 = device.SingleWriteCommandAsync(0, 304, value: val);
 				if (res3.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
 			}
+			catch (GtLibraryException)
+			{
+				throw;
+			}
 			catch (Exception ex)
 			{
 				throw new GtLibraryException(ErrorType.ConnectionError);
@@ -346,6 +350,10 @@ namespace GtMonitorLibrary
 			{
 				var res = device.SingleWriteCommandAsync(0, 53, value: "1");
 				if (res.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
+			}
+			catch (GtLibraryException)
+			{
+				throw;
 			}
 			catch (Exception)
 			{
