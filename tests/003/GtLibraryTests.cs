@@ -41,7 +41,7 @@ namespace Tortavik.Tests {
                     Assert.Equal("55556666-012-GT2-H12", unit.GetUsbId());
                     Assert.Equal(new[] { -25000 }, unit.GetRawValues());
                 }
-                Assert.Contains("SW,00,048,0", serial.Requests);
+                Assert.True(serial.Saw("SW,00,048,0"));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Tortavik.Tests {
                 Assert.Equal(SamplingPeriod.SamplingPeriod_x10, unit.GetSamplingPeriod(0));
                 unit.SetSamplingPeriod(0, SamplingPeriod.SamplingPeriod_x500);
                 Assert.Equal(SamplingPeriod.SamplingPeriod_x500, unit.GetSamplingPeriod(0));
-                Assert.Contains("SW,00,040,4", amp.Requests);
+                Assert.True(amp.Saw("SW,00,040,4"));
             }
         }
 
@@ -70,9 +70,10 @@ namespace Tortavik.Tests {
             using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
             using(IDLUnit unit = ConnectEmu1()) {
                 unit.InitialReset();
-                string[] requests = amp.Requests;
-                int zero = Array.IndexOf(requests, "SW,00,054,0");
-                Assert.True(zero >= 0 && requests[zero + 1] == "SW,00,054,1", string.Join("\n", requests));
+                Assert.True(amp.Saw(requests => {
+                    int zero = Array.IndexOf(requests, "SW,00,054,0");
+                    return zero >= 0 && zero + 1 < requests.Length && requests[zero + 1] == "SW,00,054,1";
+                }), string.Join("\n", amp.Requests));
             }
         }
 
@@ -80,9 +81,11 @@ namespace Tortavik.Tests {
         public void RunTimeReadingCountsTheReadsDone() {
             using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321"))
             using(IDLUnit unit = ConnectEmu1()) {
+                Assert.True(amp.Saw("M0"));
                 int before = amp.Requests.Count(c => c == "M0");
                 int count = unit.RunTimeReading(300);
                 Assert.True(count > 0);
+                Assert.True(amp.Saw(requests => requests.Count(c => c == "M0") - before >= count));
                 Assert.InRange(amp.Requests.Count(c => c == "M0") - before, count, count + 1);
             }
         }
@@ -98,10 +101,10 @@ namespace Tortavik.Tests {
                 Assert.Equal(Enumerable.Repeat(5000, 10).ToArray(), unit.GetDynamicReads(0, 10));
                 Assert.Equal(5000, unit.GetDynamicReadPeakValue());
                 Assert.Equal(5000, unit.GetDynamicReadBottomValue());
-                Assert.Contains("SW,00,305,02", amp.Requests);
-                Assert.Contains("SW,00,303,0010", amp.Requests);
-                Assert.Contains("SW,00,304,1", amp.Requests);
-                Assert.Contains("SW,00,301,0005", amp.Requests);
+                Assert.True(amp.Saw("SW,00,305,02"));
+                Assert.True(amp.Saw("SW,00,303,0010"));
+                Assert.True(amp.Saw("SW,00,304,1"));
+                Assert.True(amp.Saw("SW,00,301,0005"));
             }
         }
 
@@ -172,7 +175,7 @@ namespace Tortavik.Tests {
                     Assert.Equal("127.0.0.1:" + controller.Port + "-0", unit.GetUsbId());
                     Assert.Equal(new[] { 1000, -2000 }, unit.GetRawValues());
                     unit.InitialReset();
-                    Assert.Contains("SW,01,005,+000000001", controller.Requests);
+                    Assert.True(controller.Saw("SW,01,005,+000000001"));
                     Assert.Equal(ErrorType.ConnectionTypeError, Error(() => unit.GetDynamicReadPeakValue()));
                 }
             }

@@ -41,6 +41,20 @@ namespace Tortavik.Tests {
             get { lock(_requests) return _requests.Select(c => c.Split(new[] { " -> " }, StringSplitOptions.None)[0]).ToArray(); }
         }
 
+        /// <summary>Whether the requests answered so far, read within 5 s, satisfy the condition.</summary>
+        public bool Saw(Func<string[], bool> condition) {
+            Stopwatch watch = Stopwatch.StartNew();
+            while(!condition(Requests)) {
+                if(watch.Elapsed > TimeSpan.FromSeconds(5)) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        public bool Saw(string request) {
+            return Saw(requests => requests.Contains(request));
+        }
+
         public void Dispose() {
             foreach(Process process in new[] { _socat, _device }.Where(c => c != null)) {
                 try { process.Kill(); process.WaitForExit(); } catch(InvalidOperationException) { }
