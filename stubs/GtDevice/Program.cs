@@ -101,8 +101,8 @@ namespace GtDevice
                 var no = i + _numbering;
                 Default(Key(no, 197), heads[i]);
                 Default(Key(no, 6), "+000000000");
-                Default(Key(no, 195), Get(Key(0, 195)) ?? "GT2-H12");
-                Default(Key(no, 196), Get(Key(0, 196)) ?? "012");
+                if (Get(Key(0, 195)) != null) Default(Key(no, 195), Get(Key(0, 195)));
+                if (Get(Key(0, 196)) != null) Default(Key(no, 196), Get(Key(0, 196)));
             }
             Default(Key(0, 48), "4");
             Default(Key(0, 305), "01");

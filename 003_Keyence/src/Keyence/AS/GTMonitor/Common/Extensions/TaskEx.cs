@@ -178,11 +178,6 @@ namespace Keyence.AS.GTMonitor.Common.Extensions
             return task.ContinueWith(func, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
         }
 
-        public static Task<TResult> ContinueWithSync<TResult>(this Task task, Func<Task, Task<TResult>> func, CancellationToken token)
-        {
-            return task.ContinueWith(func, token, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default).Unwrap();
-        }
-
         public static Task ContinueWithSync(this Task task, Action<Task> action)
         {
             return task.ContinueWith(action, TaskContinuationOptions.ExecuteSynchronously);

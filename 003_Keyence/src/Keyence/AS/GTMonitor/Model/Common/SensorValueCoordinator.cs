@@ -51,7 +51,7 @@ namespace Keyence.AS.GTMonitor.Model.Common
             if (text == _rangeUnder && text != null) return RANGE_UNDER_VALUE;
             decimal value;
             if (!decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) return ERROR_VALUE;
-            value = Math.Round(value * Pow10(_floatPoint));
+            value = Math.Round(value * Scale);
             if (value >= ERROR_VALUE || value <= RANGE_UNDER_VALUE) return ERROR_VALUE;
             return (int)value;
         }
@@ -64,7 +64,7 @@ namespace Keyence.AS.GTMonitor.Model.Common
                 case RANGE_OVER_VALUE: return _rangeOver;
                 case RANGE_UNDER_VALUE: return _rangeUnder;
             }
-            var digits = (Math.Abs((decimal)value) / Pow10(_floatPoint)).ToString("F" + _floatPoint, CultureInfo.InvariantCulture);
+            var digits = (Math.Abs((decimal)value) / Scale).ToString("F" + _floatPoint, CultureInfo.InvariantCulture);
             return (value < 0 ? "-" : "+") + digits.PadLeft(_valueLength, '0');
         }
 
@@ -73,11 +73,10 @@ namespace Keyence.AS.GTMonitor.Model.Common
             return ToSensorStoredString(value);
         }
 
-        private static decimal Pow10(int exponent)
+        /// <summary>10^floatPoint.</summary>
+        private decimal Scale
         {
-            decimal result = 1;
-            for (var i = 0; i < exponent; i++) result *= 10;
-            return result;
+            get { return (decimal)Math.Pow(10, _floatPoint); }
         }
     }
 }

@@ -10,8 +10,6 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.Data
     /// </summary>
     public class DeviceResponse
     {
-        public string Line { get; private set; }
-
         public string Command { get; private set; }
 
         public int SensorNo { get; private set; }
@@ -22,8 +20,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.Data
 
         public DeviceResponse(string line)
         {
-            Line = line ?? string.Empty;
-            var fields = Line.Split(new[] { ',' }, 2);
+            var fields = (line ?? string.Empty).Split(new[] { ',' }, 2);
             Command = fields[0];
             Value = fields.Length > 1 ? fields[1] : string.Empty;
 
@@ -46,11 +43,6 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.Data
                     Value = fields.Length > 1 ? fields[1] : string.Empty;
                 }
             }
-        }
-
-        public override string ToString()
-        {
-            return Line;
         }
     }
 

@@ -20,15 +20,9 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
     public abstract class DeviceEndPointBase : IDisposable
     {
         private const int DATA_NO_ERROR_STATUS = 6;
-        private const byte SOH = 0x01;
-        private const byte EOT = 0x04;
-        private const byte ACK = 0x06;
-        private const byte NAK = 0x15;
 
         private readonly List<KeyValuePair<Func<DeviceResponse, bool>, TaskCompletionSource<DeviceResponse>>> _requests =
             new List<KeyValuePair<Func<DeviceResponse, bool>, TaskCompletionSource<DeviceResponse>>>();
-
-        private readonly Queue<byte> _rawData = new Queue<byte>();
 
         public ICommunicationSetting Setting { get; private set; }
 
@@ -76,11 +70,6 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
         protected void OnRawDataRacieved(byte[] data)
         {
-            lock (_rawData)
-            {
-                foreach (var b in data) _rawData.Enqueue(b);
-                Monitor.PulseAll(_rawData);
-            }
             RawDataRecieved(this, new RawDataEventArgs(data));
         }
 
@@ -260,79 +249,24 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
         #endregion
 
-        #region firmware (XModem: SOH, block, ~block, 128 data bytes, checksum; ACK, NAK, EOT)
+        #region firmware
 
-        /// <summary>Switches the endpoint to binary mode for a firmware transfer.</summary>
+        // The firmware update mode and transfer of the devices are not known here, and no job
+        // uses them: the three calls end in NotSupportedException.
+
         public virtual Task<bool> ToFirmwareUpdateMode()
         {
-            return TaskEx.FromResult(() =>
-            {
-                lock (_rawData) _rawData.Clear();
-                IsBinaryMode = true;
-                return IsOpened;
-            });
+            return TaskEx.FromResult<bool>(() => { throw new NotSupportedException("Firmware update is not supported."); });
         }
 
-        /// <summary>Sends the data in 128-byte packets, each one again until it is acknowledged.</summary>
         public virtual Task<bool> SendFirmwareFile(byte[] data, IProgress<int> progress)
         {
-            return TaskEx.Run(() =>
-            {
-                var blocks = (data.Length + 127) / 128;
-                for (var block = 0; block < blocks; block++)
-                {
-                    var packet = new byte[132];
-                    packet[0] = SOH;
-                    packet[1] = (byte)(block + 1);
-                    packet[2] = (byte)~packet[1];
-                    var count = Math.Min(128, data.Length - block * 128);
-                    Array.Copy(data, block * 128, packet, 3, count);
-                    for (var i = 3 + count; i < 131; i++) packet[i] = 0x1A;
-                    packet[131] = (byte)packet.Skip(3).Take(128).Sum(c => c);
-                    do
-                    {
-                        Send(packet);
-                    } while (ReadRawByte() == NAK);
-                    if (progress != null) progress.Report((block + 1) * 100 / blocks);
-                }
-                Send(new[] { EOT });
-                var acknowledged = ReadRawByte() == ACK;
-                IsBinaryMode = false;
-                return acknowledged;
-            });
+            return ToFirmwareUpdateMode();
         }
 
-        /// <summary>Receives 128-byte packets until EOT, acknowledging the good ones.</summary>
         public virtual Task<byte[]> ReciveFirmwareFile(IProgress<int> progress)
         {
-            return TaskEx.Run(() =>
-            {
-                var data = new List<byte>();
-                Send(new[] { NAK });
-                for (var header = ReadRawByte(); header != EOT; header = ReadRawByte())
-                {
-                    var packet = Enumerable.Range(0, 131).Select(_ => ReadRawByte()).ToArray();
-                    var good = header == SOH && packet[0] == (byte)~packet[1] && packet[130] == (byte)packet.Skip(2).Take(128).Sum(c => c);
-                    if (good && packet[0] == (byte)(data.Count / 128 + 1)) data.AddRange(packet.Skip(2).Take(128));
-                    Send(new[] { good ? ACK : NAK });
-                    if (progress != null) progress.Report(data.Count);
-                }
-                Send(new[] { ACK });
-                IsBinaryMode = false;
-                return data.ToArray();
-            });
-        }
-
-        private byte ReadRawByte()
-        {
-            lock (_rawData)
-            {
-                while (_rawData.Count == 0)
-                {
-                    if (!Monitor.Wait(_rawData, CommandTimeOutSpan)) throw new TimeoutException();
-                }
-                return _rawData.Dequeue();
-            }
+            return TaskEx.FromResult<byte[]>(() => { throw new NotSupportedException("Firmware update is not supported."); });
         }
 
         #endregion
