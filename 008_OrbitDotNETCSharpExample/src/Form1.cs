@@ -43,7 +43,6 @@ namespace OrbitDotNETCSharpExample
 
             InitializeComponent();
             Text = @"Orbit3 C# Example (510442) V" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            FormClosed += Form1_FormClosed;
         }
 
         private void bConnect_Click(object sender, EventArgs e)
