@@ -28,7 +28,8 @@ namespace Tortavik.Tests {
         public void GetUsbAmpIdsListsEmulatedAndSerialAmplifiers() {
             using(GtStandIn emulated = UsbAmp(Emu1Port, false, "87654321"))
             using(GtStandIn serial = UsbAmp(0, true, "55556666")) {
-                UsbPorts("EMU1", serial.PtyPath);
+                // EMU9 (port 30039) and the missing serial path have nothing behind them.
+                UsbPorts("EMU1", "EMU9", serial.PtyPath, serial.PtyPath + ".missing");
                 Assert.Equal(new[] { "87654321-000-GT2-H12", "55556666-012-GT2-H12" }, GtLibrary.GetUsbAmpIds());
             }
         }

@@ -25,10 +25,18 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
             get { lock (_devices) return _devices.ToArray(); }
         }
 
-        /// <summary>The sensor IDs of every registered device, in registration order.</summary>
+        /// <summary>
+        /// The sensor IDs of the registered devices that connected, in registration order: a device
+        /// whose port is closed or that answered with the offline description has none.
+        /// </summary>
         public IEnumerable<string> SensorIds
         {
-            get { return SensorDevices.SelectMany(c => c.SensorIds); }
+            get
+            {
+                return SensorDevices.Where(c => c.IsConnected && c.Description != null
+                        && c.Description.SensorDescriptions.All(s => s.ErrorStatus != ErrorStatus.Offline))
+                    .SelectMany(c => c.SensorIds);
+            }
         }
 
         public SensorDevice CreateSensorDevice(ICommunicationSetting setting)
