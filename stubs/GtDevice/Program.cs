@@ -14,9 +14,14 @@
 //   period=2000                     ... over this many milliseconds
 //   set=99,050,1                    any other data value: number, data number, text
 //   refuse=00,305                   a data value whose writes the device refuses (ER reply)
+//   firmware=image.bin              the first firmware image (none by default)
 // Dynamic reads sample sensor 0 every <interval 305> ms into a buffer of <size 303> values
 // from the reset (SW 053); 302 reads how many are buffered, 301 sets the read address, 300
 // reads 5 values from it, 306 and 307 the peak and bottom.
+// Firmware transfer (XModem: SOH, packet number, its complement, 128 data bytes, checksum): a
+// packet between lines is received, ACKed when good and NAKed when not, until EOT, and what it
+// held becomes the image; a NAK between lines sends the image as packets and EOT (nothing when
+// there is no image). Then the line protocol goes on.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +36,10 @@ namespace GtDevice
 {
     internal static class Program
     {
+        private const int SOH = 0x01;
+        private const int EOT = 0x04;
+        private const int ACK = 0x06;
+        private const int NAK = 0x15;
         private static readonly object LOCK = new object();
         private static readonly Dictionary<string, string> DATA = new Dictionary<string, string>();
         private static readonly List<double> VALUES = new List<double>();
@@ -40,6 +49,7 @@ namespace GtDevice
         private static double _period = 2000;
         private static int _numbering;
         private static DateTime _bufferStart = DateTime.UtcNow;
+        private static byte[] _image;
 
         private static int Main(string[] args)
         {
@@ -73,6 +83,7 @@ namespace GtDevice
                 switch (name)
                 {
                     case "port": port = int.Parse(value); break;
+                    case "firmware": _image = File.ReadAllBytes(value); break;
                     case "numbering": _numbering = int.Parse(value); break;
                     case "amplitude": _amplitude = Parse(value); break;
                     case "period": _period = Parse(value); break;
@@ -116,27 +127,101 @@ namespace GtDevice
             client.NoDelay = true;
             using (client)
             using (var stream = client.GetStream())
-            using (var reader = new StreamReader(stream, Encoding.ASCII))
             {
                 try
                 {
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
+                    var text = new StringBuilder();
+                    int b;
+                    while ((b = stream.ReadByte()) >= 0)
                     {
-                        if (line.Length == 0) continue;
-                        string reply;
-                        lock (LOCK) reply = Answer(line);
-                        Console.WriteLine("{0} -> {1}", line, reply);
-                        var bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
-                        stream.Write(bytes, 0, bytes.Length);
-                        // One reply per segment: the Ethernet client reads one line per read.
-                        Thread.Sleep(2);
+                        if (text.Length == 0 && b == SOH) ReceiveImage(stream);
+                        else if (text.Length == 0 && b == NAK) SendImage(stream);
+                        else if (b != '\n') { if (b != '\r') text.Append((char)b); }
+                        else if (text.Length > 0)
+                        {
+                            var line = text.ToString();
+                            text.Length = 0;
+                            string reply;
+                            lock (LOCK) reply = Answer(line);
+                            Console.WriteLine("{0} -> {1}", line, reply);
+                            var bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
+                            stream.Write(bytes, 0, bytes.Length);
+                            // One reply per segment: the Ethernet client reads one line per read.
+                            Thread.Sleep(2);
+                        }
                     }
                 }
                 catch (IOException)
                 {
                 }
             }
+        }
+
+        /// <summary>Receives packets, the first one's SOH already read, until EOT; their data becomes the image.</summary>
+        private static void ReceiveImage(Stream stream)
+        {
+            var image = new List<byte>();
+            var head = SOH;
+            for (; head == SOH; head = stream.ReadByte())
+            {
+                var packet = ReadBytes(stream, 131);
+                var good = packet[0] == (byte)~packet[1] && packet[130] == CheckSum(packet, 2);
+                // A good packet with the previous number is a repeat: acknowledged, not kept.
+                if (good && packet[0] == (byte)(image.Count / 128 + 1)) image.AddRange(packet.Skip(2).Take(128));
+                Console.WriteLine("firmware packet {0} -> {1}", packet[0], good ? "ACK" : "NAK");
+                stream.WriteByte((byte)(good ? ACK : NAK));
+            }
+            if (head != EOT) return;
+            lock (LOCK) _image = image.ToArray();
+            Console.WriteLine("firmware EOT -> ACK, {0} bytes", image.Count);
+            stream.WriteByte(ACK);
+        }
+
+        /// <summary>Sends the image as packets, each one again on NAK, then EOT.</summary>
+        private static void SendImage(Stream stream)
+        {
+            byte[] image;
+            lock (LOCK) image = _image;
+            Console.WriteLine("firmware NAK -> {0}", image == null ? "no image" : image.Length + " bytes");
+            if (image == null) return;
+            for (var i = 0; i * 128 < image.Length; i++)
+            {
+                var packet = new byte[132];
+                packet[0] = SOH;
+                packet[1] = (byte)(i + 1);
+                packet[2] = (byte)~packet[1];
+                var count = Math.Min(128, image.Length - i * 128);
+                Array.Copy(image, i * 128, packet, 3, count);
+                for (var k = 3 + count; k < 131; k++) packet[k] = 0x1A;
+                packet[131] = CheckSum(packet, 3);
+                int reply;
+                do
+                {
+                    stream.Write(packet, 0, packet.Length);
+                    reply = stream.ReadByte();
+                } while (reply == NAK);
+                if (reply != ACK) return;
+            }
+            stream.WriteByte(EOT);
+            stream.ReadByte();
+        }
+
+        private static byte[] ReadBytes(Stream stream, int count)
+        {
+            var bytes = new byte[count];
+            for (var read = 0; read < count; )
+            {
+                var n = stream.Read(bytes, read, count - read);
+                if (n <= 0) throw new IOException("closed in a firmware packet");
+                read += n;
+            }
+            return bytes;
+        }
+
+        /// <summary>The sum of the 128 data bytes from the offset, modulo 256.</summary>
+        private static byte CheckSum(byte[] packet, int offset)
+        {
+            return (byte)packet.Skip(offset).Take(128).Sum(c => c);
         }
 
         private static string Answer(string line)

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GtMonitorLibrary;
+using Keyence.AS.GTMonitor.Model.Sensor;
+using CommunicationSettingFactory = Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.CommunicationSettingFactory;
+using Keyence.AS.GTMonitor.Model.Sensor.Types;
 using Xunit;
 
 namespace Tortavik.Tests {
@@ -180,6 +184,62 @@ namespace Tortavik.Tests {
                     Assert.Equal(ErrorType.ConnectionTypeError, Error(() => unit.GetDynamicReadPeakValue()));
                 }
             }
+        }
+
+        [Fact]
+        public void FirmwareIsSentAndReceivedBackOverASerialPort() {
+            using(GtStandIn amp = UsbAmp(0, true, "55556666")) {
+                ConnectedDevice(amp.PtyPath, device => {
+                    // The device has no image yet, so it sends nothing: the receive times out and
+                    // the endpoint is back on the line protocol.
+                    Assert.True(device.ToFirmwareUpdateMode().Result);
+                    AggregateException timeout = Assert.Throws<AggregateException>(() => device.ReciveFirmwareFile(null).Wait());
+                    Assert.IsType<TimeoutException>(timeout.InnerException);
+                    Assert.Equal(new[] { 12345 }, RawValues(device));
+                    FirmwareRoundTrip(amp, device);
+                });
+            }
+        }
+
+        [Fact]
+        public void FirmwareIsSentAndReceivedBackOverTheEmulationPath() {
+            using(GtStandIn amp = UsbAmp(Emu1Port, false, "87654321")) {
+                ConnectedDevice("EMU1", device => FirmwareRoundTrip(amp, device));
+            }
+        }
+
+        /// <summary>A device created by the manager and connected, as GtLibrary joins a USB amplifier.</summary>
+        private static void ConnectedDevice(string port, Action<SensorDevice> action) {
+            SensorDevice device = SensorManager.Instance.CreateSensorDevice(CommunicationSettingFactory.Create(port));
+            try {
+                Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(false).Result);
+                action(device);
+            } finally {
+                SensorManager.Instance.DestorySensorDevice(device.DeviceId).Wait();
+            }
+        }
+
+        /// <summary>Sends 300 bytes (three packets, the last padded), receives them back, then reads a value.</summary>
+        private static void FirmwareRoundTrip(GtStandIn amp, SensorDevice device) {
+            byte[] image = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();
+            Progress sent = new Progress(), received = new Progress();
+            Assert.True(device.ToFirmwareUpdateMode().Result);
+            Assert.True(device.SendFirmwareFile(image, sent).Result);
+            Assert.True(amp.Saw("firmware EOT"));
+            Assert.True(device.ToFirmwareUpdateMode().Result);
+            Assert.Equal(image.Concat(Enumerable.Repeat((byte)0x1A, 84)).ToArray(), device.ReciveFirmwareFile(received).Result);
+            Assert.Equal(new[] { 33, 66, 100 }, sent.Values);
+            Assert.Equal(new[] { 128, 256, 384 }, received.Values);
+            Assert.Equal(new[] { 12345 }, RawValues(device));
+        }
+
+        private static int[] RawValues(SensorDevice device) {
+            return device.ReadOutputValueAsync(System.Threading.CancellationToken.None).Result.Select(c => c.FixedValue).ToArray();
+        }
+
+        private sealed class Progress : Keyence.AS.GTMonitor.Common.IProgress<int> {
+            public readonly List<int> Values = new List<int>();
+            public void Report(int reportValue) { Values.Add(reportValue); }
         }
 
         private static IDLUnit ConnectEmu1() {

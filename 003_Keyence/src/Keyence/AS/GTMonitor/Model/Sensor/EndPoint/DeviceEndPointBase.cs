@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Keyence.AS.GTMonitor.Common;
@@ -20,9 +21,19 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
     public abstract class DeviceEndPointBase : IDisposable
     {
         private const int DATA_NO_ERROR_STATUS = 6;
+        private const byte SOH = 0x01;
+        private const byte EOT = 0x04;
+        private const byte ACK = 0x06;
+        private const byte NAK = 0x15;
+        private const byte XMODEM_PAD = 0x1A;
+        private const int XMODEM_DATA_SIZE = 128;
+        private const int XMODEM_RETRY = 10;
 
         private readonly List<KeyValuePair<Func<DeviceResponse, bool>, TaskCompletionSource<DeviceResponse>>> _requests =
             new List<KeyValuePair<Func<DeviceResponse, bool>, TaskCompletionSource<DeviceResponse>>>();
+
+        /// <summary>The bytes received in binary mode that a firmware transfer has not read yet.</summary>
+        private readonly Queue<byte> _rawData = new Queue<byte>();
 
         public ICommunicationSetting Setting { get; private set; }
 
@@ -70,6 +81,11 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
         protected void OnRawDataRacieved(byte[] data)
         {
+            lock (_rawData)
+            {
+                foreach (var b in data) _rawData.Enqueue(b);
+                Monitor.PulseAll(_rawData);
+            }
             RawDataRecieved(this, new RawDataEventArgs(data));
         }
 
@@ -249,24 +265,157 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
         #endregion
 
-        #region firmware
+        #region firmware (XModem: SOH, packet number, its complement, 128 data bytes, checksum; ACK, NAK, EOT)
 
-        // The firmware update mode and transfer of the devices are not known here, and no job
-        // uses them: the three calls end in NotSupportedException.
-
+        /// <summary>Switches the endpoint to binary mode: the bytes received from now on are collected for a transfer.</summary>
         public virtual Task<bool> ToFirmwareUpdateMode()
         {
-            return TaskEx.FromResult<bool>(() => { throw new NotSupportedException("Firmware update is not supported."); });
+            return TaskEx.FromResult(() =>
+            {
+                lock (_rawData) _rawData.Clear();
+                IsBinaryMode = true;
+                return IsOpened;
+            });
         }
 
+        /// <summary>
+        /// Sends the data as XModem packets, the last one padded, each one again on NAK, then EOT.
+        /// Reports the percentage sent, leaves binary mode and returns whether the device
+        /// acknowledged everything.
+        /// </summary>
         public virtual Task<bool> SendFirmwareFile(byte[] data, IProgress<int> progress)
         {
-            return ToFirmwareUpdateMode();
+            return TaskEx.Run(() =>
+            {
+                try
+                {
+                    var count = (data.Length + XMODEM_DATA_SIZE - 1) / XMODEM_DATA_SIZE;
+                    for (var i = 0; i < count; i++)
+                    {
+                        if (!SendUntilAcknowledged(ToBytes(CreatePacket(data, i)))) return false;
+                        if (progress != null) progress.Report((i + 1) * 100 / count);
+                    }
+                    return SendUntilAcknowledged(new[] { EOT });
+                }
+                finally
+                {
+                    IsBinaryMode = false;
+                }
+            });
         }
 
+        /// <summary>
+        /// Starts the transfer with NAK, acknowledges good packets and NAKs bad ones until EOT.
+        /// Reports the bytes received, leaves binary mode and returns the data.
+        /// </summary>
         public virtual Task<byte[]> ReciveFirmwareFile(IProgress<int> progress)
         {
-            return TaskEx.FromResult<byte[]>(() => { throw new NotSupportedException("Firmware update is not supported."); });
+            return TaskEx.Run(() =>
+            {
+                try
+                {
+                    var data = new List<byte>();
+                    lock (_rawData) _rawData.Clear();
+                    Send(new[] { NAK });
+                    int head;
+                    while ((head = ReadRawByte()) != EOT)
+                    {
+                        var bytes = new byte[Marshal.SizeOf(typeof(XModemPacket))];
+                        for (var i = 0; i < bytes.Length; i++)
+                        {
+                            var value = i == 0 ? head : ReadRawByte();
+                            if (value < 0) throw new TimeoutException(string.Format("[{0}] no firmware data", Setting.Id));
+                            bytes[i] = (byte)value;
+                        }
+                        var packet = ToPacket(bytes);
+                        var good = packet.SOH == SOH && packet.NegateBulkNo == (byte)~packet.BulkNo && packet.CheckSum == CheckSum(packet.Data);
+                        // A good packet with the previous number is a repeat: acknowledged, not kept.
+                        if (good && packet.BulkNo == (byte)(data.Count / XMODEM_DATA_SIZE + 1))
+                        {
+                            data.AddRange(packet.Data);
+                            if (progress != null) progress.Report(data.Count);
+                        }
+                        // What is left of a bad packet is dropped, so the repeat is read from its start.
+                        if (!good) lock (_rawData) _rawData.Clear();
+                        Send(new[] { good ? ACK : NAK });
+                    }
+                    Send(new[] { ACK });
+                    return data.ToArray();
+                }
+                finally
+                {
+                    IsBinaryMode = false;
+                }
+            });
+        }
+
+        /// <summary>Sends the bytes again on each NAK, up to XMODEM_RETRY times; false on any other reply or none.</summary>
+        private bool SendUntilAcknowledged(byte[] bytes)
+        {
+            for (var i = 0; i < XMODEM_RETRY; i++)
+            {
+                Send(bytes);
+                var reply = ReadRawByte();
+                if (reply != NAK) return reply == ACK;
+            }
+            return false;
+        }
+
+        /// <summary>The next received byte, or -1 when none comes within CommandTimeOutSpan.</summary>
+        private int ReadRawByte()
+        {
+            lock (_rawData)
+            {
+                while (_rawData.Count == 0)
+                {
+                    if (!Monitor.Wait(_rawData, CommandTimeOutSpan)) return -1;
+                }
+                return _rawData.Dequeue();
+            }
+        }
+
+        private static XModemPacket CreatePacket(byte[] data, int index)
+        {
+            var packet = new XModemPacket { SOH = SOH, BulkNo = (byte)(index + 1), Data = new byte[XMODEM_DATA_SIZE] };
+            packet.NegateBulkNo = (byte)~packet.BulkNo;
+            var count = Math.Min(XMODEM_DATA_SIZE, data.Length - index * XMODEM_DATA_SIZE);
+            Array.Copy(data, index * XMODEM_DATA_SIZE, packet.Data, 0, count);
+            for (var i = count; i < XMODEM_DATA_SIZE; i++) packet.Data[i] = XMODEM_PAD;
+            packet.CheckSum = CheckSum(packet.Data);
+            return packet;
+        }
+
+        private static byte CheckSum(byte[] data)
+        {
+            return (byte)data.Sum(c => c);
+        }
+
+        private static byte[] ToBytes(XModemPacket packet)
+        {
+            var bytes = new byte[Marshal.SizeOf(typeof(XModemPacket))];
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                Marshal.StructureToPtr(packet, handle.AddrOfPinnedObject(), false);
+            }
+            finally
+            {
+                handle.Free();
+            }
+            return bytes;
+        }
+
+        private static XModemPacket ToPacket(byte[] bytes)
+        {
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                return (XModemPacket)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(XModemPacket));
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         #endregion

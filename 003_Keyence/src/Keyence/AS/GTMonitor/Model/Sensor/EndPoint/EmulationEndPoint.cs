@@ -344,5 +344,10 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
         {
             return _connectEndPoint.SendFirmwareFile(data, progress);
         }
+
+        public override Task<byte[]> ReciveFirmwareFile(Keyence.AS.GTMonitor.Common.IProgress<int> progress)
+        {
+            return _connectEndPoint.ReciveFirmwareFile(progress);
+        }
     }
 }
