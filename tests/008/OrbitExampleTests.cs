@@ -171,7 +171,8 @@ namespace Tortavik.Tests {
             FormHost.WaitUntil(() => FormHost.Invoke(() => Output()).Contains("Waiting for tag."), TimeSpan.FromSeconds(10), "the tag wait");
             Edit("1.2345 | ok | 1", "1.3 | ok | 2");
             FormHost.WaitUntil(() => FormHost.Invoke(() => Output()).Contains("New tagged reading: 1.3. Status: 0. Tag number: 2"), TimeSpan.FromSeconds(10), "the new tag");
-            Assert.True(FormHost.Invoke(() => FormHost.Field<Button>(_form, "bWCM_ReadTagged").Enabled));
+            // The task re-enables the button in a later Invoke than the one that writes the reading.
+            FormHost.WaitUntil(() => FormHost.Invoke(() => FormHost.Field<Button>(_form, "bWCM_ReadTagged").Enabled), TimeSpan.FromSeconds(10), "the button");
         }
 
         [Fact]
