@@ -8,7 +8,10 @@ using Keyence.AS.GTMonitor.Model.Sensor.Types;
 using Xunit;
 
 namespace Tortavik.Tests {
-    /// <summary>Every job of the library, through GtLibrary and the IDLUnit, against the device stand-in.</summary>
+    /// <summary>
+    /// Every job of the library, through GtLibrary and the IDLUnit, and the firmware transfer through a
+    /// SensorDevice that the manager joins, against the device stand-in.
+    /// </summary>
     public class GtLibraryTests {
         private const int Emu1Port = 30031;
         private static readonly string[] Amp = {
