@@ -211,6 +211,74 @@ namespace Tortavik.Tests {
             }
         }
 
+        [Fact]
+        public void ReconnectingAfterTheConnectionDroppedRaisesEachResponseOnce() {
+            GtStandIn amp = UsbAmp(Emu1Port, false, "87654321");
+            try {
+                ConnectedDevice("EMU1", device => {
+                    amp.Dispose();
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => !device.IsConnected, 5000));
+                    amp = UsbAmp(Emu1Port, false, "87654321");
+                    Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(false).Result);
+                    int responses = 0;
+                    device.ResponseRecieved += (s, e) => { if(e.Response.Command == "M0") System.Threading.Interlocked.Increment(ref responses); };
+                    Assert.Equal(new[] { 12345 }, RawValues(device));
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(1, responses);
+                });
+            } finally {
+                amp.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AFailedPresetWritesNoThresholdsToAController() {
+            using(GtStandIn controller = new GtStandIn(0, false, "numbering=1", "sensor=1,0.1", "set=01,193,+000004006", "set=01,033,+000000000")) {
+                SensorDevice device = SensorManager.Instance.CreateSensorDevice(CommunicationSettingFactory.Create("GT2-DLEther", new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, controller.Port)));
+                device.SetSensorLibrary(new Keyence.AS.GTMonitor.Model.Data.UsbSensorLibrary());
+                try {
+                    Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(false).Result);
+                    // An error reading, parsed as the device's replies are, leaves nothing to preset from.
+                    Assert.False(new Keyence.AS.GTMonitor.Model.Sensor.Data.OutputValue(true, "id", "+EEE.EEEE", device.SensorLibrary.GetMeasurementModule(0), device.SensorLibrary.SensorValueCoordinator).IsOK);
+                    int before = controller.Requests.Length;
+                    device.Preset(0).Wait();
+                    System.Threading.Thread.Sleep(300);
+                    Assert.DoesNotContain(controller.Requests.Skip(before), c => c.StartsWith("SW"));
+                } finally {
+                    SensorManager.Instance.DestorySensorDevice(device.DeviceId).Wait();
+                }
+            }
+        }
+
+        [Fact]
+        public void AnIODeviceConnectsWithTheResetCheckAndReportsARefusedSignalWrite() {
+            using(GtStandIn amp = new GtStandIn(0, true, Amp.Concat(new[] { "sensor=55556666,1.0", "refuse=00,049" }).ToArray()))
+            using(IODevice device = new IODevice(CommunicationSettingFactory.Create(amp.PtyPath))) {
+                Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(true).Result);
+                int errors = 0;
+                device.ErrorOccurred += (s, e) => errors++;
+                Assert.True(device.SetOutSignalImidiate(1).Result.IsError);
+                Assert.Equal(1, errors);
+            }
+        }
+
+        [Fact]
+        public void AFailedOpenOfASerialPortGivesTheOpensOwnError() {
+            string missing = System.IO.Path.Combine(ProgramRunner.NewTempFolder(), "COM8");
+            foreach(var setting in new[] { CommunicationSettingFactory.Create(missing), CommunicationSettingFactory.Create("GT2-DLSerial", missing, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.BaudRateType.bps9600, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.ParityType.None, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.DataBitsType.Eight) }) {
+                using(OpeningDevice device = new OpeningDevice(setting)) {
+                    AggregateException failure = Assert.Throws<AggregateException>(() => device.Open().Wait());
+                    Assert.IsAssignableFrom<System.IO.IOException>(failure.InnerException);
+                }
+            }
+        }
+
+        /// <summary>Opens its endpoint directly, where ConnectAsync would hide the failure.</summary>
+        private sealed class OpeningDevice : SensorDevice {
+            public OpeningDevice(ICommunicationSetting setting) : base(setting) { }
+            public System.Threading.Tasks.Task<bool> Open() { return EndPoint.OpenAsync(); }
+        }
+
         /// <summary>A device created by the manager and connected, as GtLibrary joins a USB amplifier.</summary>
         private static void ConnectedDevice(string port, Action<SensorDevice> action) {
             SensorDevice device = SensorManager.Instance.CreateSensorDevice(CommunicationSettingFactory.Create(port));

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Keyence.AS.GTMonitor.Common.Extensions;
@@ -74,6 +76,22 @@ namespace Tortavik.Tests {
             inner.SetResult(7);
             Assert.Equal(7, chained.Result);
             Assert.Equal(7, fromPlainTask.Result);
+        }
+
+        [Fact]
+        public void StreamWritesFaultWhenTheConnectionWasReset() {
+            foreach(Func<NetworkStream, Task> write in new Func<NetworkStream, Task>[] { c => c.WriteStringAsync("M0"), c => c.WriteAsync(new byte[] { 1 }) }) {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                using(TcpClient client = new TcpClient()) {
+                    client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                    // The peer resets the connection.
+                    using(TcpClient peer = listener.AcceptTcpClient()) peer.LingerState = new LingerOption(true, 0);
+                    listener.Stop();
+                    Thread.Sleep(100);
+                    Assert.Throws<AggregateException>(() => write(client.GetStream()).Wait());
+                }
+            }
         }
 
         [Fact]

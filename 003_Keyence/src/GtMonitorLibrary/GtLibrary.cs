@@ -230,16 +230,20 @@ namespace GtMonitorLibrary
 
         /// <summary>
         /// The type is reset to None only when the last device is gone. The reset runs in a
-        /// continuation that is not awaited and does not take LOCK_OBJ.
+        /// continuation that is not awaited; it takes LOCK_OBJ so that it cannot undo the type of a
+        /// unit being connected meanwhile.
         /// </summary>
         internal static void RemoveSensor(DLUnit unit)
         {
             SensorManager.Instance.DestorySensorDevice(unit.Device.DeviceId)
                 .ContinueWithSync(task =>
                 {
-                    if (SensorManager.Instance.SensorDevices.Count() == 0)
+                    lock (LOCK_OBJ)
                     {
-                        _communicationType = CommunicationType.None;
+                        if (SensorManager.Instance.SensorDevices.Count() == 0)
+                        {
+                            _communicationType = CommunicationType.None;
+                        }
                     }
                 });
         }

@@ -78,7 +78,9 @@ namespace Keyence.AS.GTMonitor.Common.Extensions
                     null)
                 .ContinueWithSync(task =>
                 {
-                    // Flushes only after the write has completed.
+                    // Flushes only after the write has completed; a failed write faults the
+                    // returned task.
+                    task.Wait();
                     stream.Flush();
                 });
         }
@@ -127,6 +129,7 @@ namespace Keyence.AS.GTMonitor.Common.Extensions
                     null)
                 .ContinueWithSync(task =>
                 {
+                    task.Wait();
                     stream.Flush();
                 });
         }

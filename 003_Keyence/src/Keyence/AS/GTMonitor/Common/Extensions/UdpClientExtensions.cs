@@ -35,11 +35,11 @@ namespace Keyence.AS.GTMonitor.Common.Extensions
                     try
                     {
                         var buffer = client.EndReceive(ar, ref endpoint);
-                        tcs.SetResult(buffer);
+                        tcs.TrySetResult(buffer);
                     }
                     catch (Exception ex)
                     {
-                        tcs.SetException(ex);
+                        tcs.TrySetException(ex);
                     }
                 });
 
@@ -92,11 +92,11 @@ namespace Keyence.AS.GTMonitor.Common.Extensions
                     try
                     {
                         // Completes with the number of bytes sent.
-                        tcs.SetResult(client.EndSend(ar));
+                        tcs.TrySetResult(client.EndSend(ar));
                     }
                     catch (Exception ex)
                     {
-                        tcs.SetException(ex);
+                        tcs.TrySetException(ex);
                     }
                 });
             

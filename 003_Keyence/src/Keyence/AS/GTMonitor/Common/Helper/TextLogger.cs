@@ -238,11 +238,11 @@ namespace Keyence.AS.GTMonitor.Common.Helper
         {
             // そのディレクトリパスにある、ログ出力対象ファイルのみの指定分だけ
             _logFileCollection.Clear();
-            _directory = Path.GetDirectoryName(outputPath);
+            _directory = Path.GetDirectoryName(Path.GetFullPath(outputPath));
             _filename = Path.GetFileNameWithoutExtension(outputPath);
             _ext = Path.GetExtension(outputPath);
 
-            var r = new Regex(@"\d{14}_" + _filename + _ext);
+            var r = new Regex(@"\d{14}_" + Regex.Escape(_filename + _ext));
             // Ascending order is oldest first, and each file is inserted at the front. First()
             // ends up as the newest and Last() as the oldest; beyond five files, the oldest are
             // deleted.
@@ -264,9 +264,11 @@ namespace Keyence.AS.GTMonitor.Common.Helper
         /// </summary>
         private void LogRotate()
         {
-            // The new name comes from the current time. If five files are already tracked, the
-            // oldest is deleted before switching.
-            var filePath = CreateLogPath();
+            // The new name comes from the current time, taken once it differs from the current
+            // file's (a second rotation within one second waits for the next second). If five
+            // files are already tracked, the oldest is deleted before switching.
+            string filePath;
+            while ((filePath = CreateLogPath()) == _logFileCollection.First()) Thread.Sleep(100);
             TruncateLogFiles(filePath);
             RefreshNewStream(filePath);
             _currentFileWriteByteLength = 0; // リセット

@@ -94,9 +94,16 @@ namespace Keyence.AS.GTMonitor.Model.Data
 
         /// <summary>
         /// CandidateValues and DefaultValue start non-null so lookups work even when the XML omits
-        /// them.
+        /// them. The serializer skips the constructor, so OnDeserializing does the same.
         /// </summary>
         public DataValueSetting()
+        {
+            CandidateValues = new CandidateValueCorrection();
+            DefaultValue = string.Empty;
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
         {
             CandidateValues = new CandidateValueCorrection();
             DefaultValue = string.Empty;

@@ -105,7 +105,9 @@ public abstract class DeviceBase : IDisposable
 					return new[] { ErrorStatus.Offline };
 				}
 				// The handler is attached only after a successful initialization. DisconnectAsync
-				// detaches it before closing.
+				// detaches it before closing; a connection that dropped on its own still has it, so
+				// it is detached first and never attached twice.
+				EndPoint.DeviceResponseRecieved -= EndPoint_RawRecieved;
 				EndPoint.DeviceResponseRecieved += EndPoint_RawRecieved;
 				this.ConnectedChanged(this, new ConnectedChangedEventArgs(DeviceId, IsConnected));
 				// One status per sensor, in SensorDescriptions order.

@@ -278,7 +278,12 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                         {
                             if (task.Result.IsError)
                             {
-                                _tokenSource.Cancel(false);
+                                // There is no loop to cancel when the write came from
+                                // SetOutSignalImidiate while none runs.
+                                if (_tokenSource != null)
+                                {
+                                    _tokenSource.Cancel(false);
+                                }
                                 OnErrorOccurred(new ErrorOccurredEventArgs());
                             }
                             return task.Result;

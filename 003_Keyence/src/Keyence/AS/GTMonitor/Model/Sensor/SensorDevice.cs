@@ -381,7 +381,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
             return CriticalSection(() => EndPoint.PresetCommand(sensorNo))
                 .ContinueWithSync(task =>
                 {
-                    if (bSuccess && Setting.Type == CommunicationType.Rs232C || Setting.Type == CommunicationType.Ethernet)
+                    if (bSuccess && (Setting.Type == CommunicationType.Rs232C || Setting.Type == CommunicationType.Ethernet))
                     {
                         var dataList =  _sensorLibrary.CalcThresholdValues(sensorNo)
                             .Where(c => _sensorLibrary.ValueCoordinator.DataNoHysteresis != c.Key);

@@ -143,6 +143,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 	  {
 		if (!this.GetIsOpened())
 		{
+		  // The client that failed to connect is closed here; the next open makes a new one.
+		  this._client.Close();
 		  return false;
 		}
 
@@ -343,8 +345,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 	  // by the unmapped data number.
 	  dataNo = this.ConvertNo(dataNo);
 
-	  // R0chの調整値の変更時だけ特殊な送信を行う
-	  if (dataNo == 0x84)
+	  // R0chの調整値の変更時だけ特殊な送信を行う (0x84, already remapped in emulator mode)
+	  if (dataNo == this.ConvertNo(0x84))
 	  {
 		return this.SingleReadCommandAsync(no, dataNo)
 		  .ContinueWithSync(task =>

@@ -109,9 +109,13 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                 catch ( Exception )
                 {
                     // On failure the port is closed again so a later OpenAsync starts from a
-                    // closed port; the exception still reaches the caller.
-                    _serialPort.DiscardInBuffer();
-                    _serialPort.DiscardOutBuffer();
+                    // closed port; the exception still reaches the caller. The buffers of a port
+                    // that never opened cannot be cleared, so that is skipped.
+                    if ( _serialPort.IsOpen )
+                    {
+                        _serialPort.DiscardInBuffer();
+                        _serialPort.DiscardOutBuffer();
+                    }
                     _serialPort.Close();
 
                     throw;

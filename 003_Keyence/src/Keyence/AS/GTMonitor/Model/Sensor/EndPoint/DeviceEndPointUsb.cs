@@ -129,11 +129,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                  }
                  catch (Exception)
                  {
-                     // On a failed open the buffers are cleared and the port closed, so a later
-                     // OpenAsync starts from a closed port. The original exception is then
-                     // rethrown to the caller.
-                     _serialPort.DiscardInBuffer();
-                     _serialPort.DiscardOutBuffer();
+                     // On a failed open the buffers are cleared (if the port did open) and the
+                     // port closed, so a later OpenAsync starts from a closed port. The original
+                     // exception is then rethrown to the caller.
+                     if (_serialPort.IsOpen)
+                     {
+                         _serialPort.DiscardInBuffer();
+                         _serialPort.DiscardOutBuffer();
+                     }
                      _serialPort.Close();
                      throw;
                  }
@@ -351,6 +354,10 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                         {
                             throw new InvalidOperationException();
                         }
+                    }
+                    else
+                    {
+                        errorStatus = GetErrorStatusAsync(retry: 5).Result;
                     }
                     return true;
                 }, TimeSpan.FromSeconds(3))

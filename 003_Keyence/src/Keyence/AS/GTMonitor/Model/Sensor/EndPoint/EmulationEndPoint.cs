@@ -168,7 +168,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
         {
             // Unlike InitializeAsync, this passes the inner result through without replacing the
             // amplifier type or sensor IDs.
-            return _connectEndPoint.InitializeAsync(deviceType);
+            return _connectEndPoint.InitializeWithResetCheckAsync(deviceType);
         }
         /// <summary>
         /// 演算結果パターンの読み出し（DR）
