@@ -63,6 +63,9 @@ namespace OrbitDotNETCSharpExample
                         res = res + "\t\t" + Orbit.Networks[n].Description + "\r\n";
                     }
                     Output(res);
+                    // The zero offsets are sized to the modules found on connecting, so reads work
+                    // before any find, ping or add.
+                    InitialiseZeroing();
 
                 }
                 catch (Exception exc)
@@ -769,10 +772,6 @@ namespace OrbitDotNETCSharpExample
                         // to the UI thread with Invoke rather than called directly.
                         this.Invoke(a);
 
-                        // This is cleared only after the initial tagged read, so a form close that
-                        // lands before this point is overwritten and the loop keeps polling.
-                        bExitLoop = false;
-
                         // Read again and again until a new tag is found (or until an additional major command is made such as another Read or Shutdown of RBX)
                         do
                         {
@@ -818,7 +817,9 @@ namespace OrbitDotNETCSharpExample
                 });
 
             // The task runs on a thread-pool thread and is not awaited, so the click handler
-            // returns at once and this method always returns true.
+            // returns at once and this method always returns true. The exit flag is cleared on
+            // the UI thread before the task starts, so a form close that follows always ends it.
+            bExitLoop = false;
             t.Start();
 
             return true;

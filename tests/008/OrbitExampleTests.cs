@@ -41,11 +41,6 @@ namespace Tortavik.Tests {
             File.WriteAllText(_settings, File.ReadAllText(_settings).Replace(from, to));
         }
 
-        private void ConnectAndPing() {
-            Press("bConnect");
-            Press("bPing");
-        }
-
         [Fact]
         public void ConnectListsTheNetworks() {
             string output = Press("bConnect");
@@ -100,7 +95,8 @@ namespace Tortavik.Tests {
 
         [Fact]
         public void ReadingsInUnitsAndCountsFollowZeroAndResetZero() {
-            ConnectAndPing();
+            // Straight after connecting, before any find, ping or add.
+            Press("bConnect");
             Assert.Contains("\tLT1\t1.050000\r\n", Press("bReadInUnits"));
             Assert.Contains("\tLT2\t20000\r\n", Press("bReadInCounts"));
             Press("bZeroReadings");
