@@ -141,7 +141,7 @@ namespace GenericUninstaller
                         product = args[i];
                     }
                 }
-                if (args[i].CompareTo("-u") == 0)
+                if (i < args.Count() && args[i].CompareTo("-u") == 0)
                 {
                     if (++i < args.Count())
                     {
@@ -173,14 +173,19 @@ namespace GenericUninstaller
 
             try
             {
-                // Arguments become only the second space-separated token, so an UninstallString
-                // such as "MsiExec.exe /X{GUID}" yields "/X{GUID}" and any further options are
-                // dropped. The match is case-sensitive.
+                // Arguments become everything after "MsiExec.exe", so an UninstallString such as
+                // "MsiExec.exe /X{GUID} /qn" yields "/X{GUID} /qn". The match is case-sensitive.
+                // A quoted executable is split from the arguments that follow it.
                 if (command.StartsWith("MsiExec.exe"))
                 {
                     process.StartInfo.WorkingDirectory = System.Environment.SystemDirectory;
                     process.StartInfo.FileName = "MsiExec.exe";
-                    process.StartInfo.Arguments = command.Split(' ')[1];
+                    process.StartInfo.Arguments = command.Substring("MsiExec.exe".Length).Trim();
+                }
+                else if (command.StartsWith("\"") && command.IndexOf('"', 1) > 0)
+                {
+                    process.StartInfo.FileName = command.Substring(1, command.IndexOf('"', 1) - 1);
+                    process.StartInfo.Arguments = command.Substring(command.IndexOf('"', 1) + 1).Trim();
                 }
                 else
                 {
@@ -287,15 +292,19 @@ namespace GenericUninstaller
                                             {
                                                 res = true;
                                             }
-                                            // This break leaves only the current uninstall key's
-                                            // loop; the next key in keysSearch is still opened and
-                                            // searched.
+                                            // This break leaves the current uninstall key's loop;
+                                            // the one below stops the search of keysSearch.
                                             break;
                                         }
                                     }
                                 }
                             }
                         }
+                        regKey.Close();
+                    }
+                    if (foundProduct)
+                    {
+                        break;
                     }
                 }
             }

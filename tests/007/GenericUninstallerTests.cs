@@ -50,6 +50,10 @@ namespace Tortavik.Tests {
             Assert.Equal(0, Run("-n \"Demo App\"", out string output));
             Assert.Contains("Success!", output);
             Assert.Equal(Widget + " Widget Suite\n", File.ReadAllText(_products));
+            // A quoted program followed by its arguments.
+            AddUninstallEntry("Quoted App", "\"" + Script("quoted-ran") + "\" /S");
+            Assert.Equal(0, Run("-n \"Quoted App\"", out output));
+            Assert.True(File.Exists(Path.Combine(_folder, "quoted-ran")), output);
         }
 
         [Fact]
