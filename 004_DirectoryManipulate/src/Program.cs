@@ -37,8 +37,12 @@ namespace DirectoryManipulate {
                     // With no arguments, args[0] throws IndexOutOfRangeException here, and the
                     // catch then reads args[0] again. That second throw goes to the outer handler,
                     // so the tool still returns Failed. Enum.Parse is case-sensitive and also
-                    // accepts numeric strings, so "0" through "4" select a command.
+                    // accepts numeric strings, so "0" through "4" select a command; other numbers
+                    // are refused like unknown names.
                     command = (DirectoryManipulateCommands)Enum.Parse(typeof(DirectoryManipulateCommands), args[0]);
+                    if(!Enum.IsDefined(typeof(DirectoryManipulateCommands), command)) {
+                        throw new ArgumentException(args[0]);
+                    }
                 } catch(Exception) {
                     // Probalby not an acceptable action.
 
