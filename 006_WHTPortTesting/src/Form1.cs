@@ -326,7 +326,7 @@ namespace WHTPortTesting
 
                     foreach (DataGridViewColumn DGVC in dataGridViewStatus.Columns) { DGVC.Width = ColumnWidths[0]; ColumnWidths.RemoveAt(0); }
 
-                    dataGridViewStatus.Columns[dataGridViewStatus.Columns.Count - 2].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                    dataGridViewStatus.Columns[dataGridViewStatus.Columns.Count - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 }
                 else
                 {
@@ -359,7 +359,7 @@ namespace WHTPortTesting
 
             // The ID is only used for console output. ThreadCount is decremented when the thread
             // exits, and Start refuses to run until it is back to zero.
-            int ThreadID = ThreadCount++;
+            int ThreadID = Interlocked.Increment(ref ThreadCount) - 1;
             bool StopTestOnFail = false;
             Port4Test PortToBeTested = new Port4Test();
 
@@ -473,7 +473,7 @@ namespace WHTPortTesting
 
                                 PortOpenTimer.Stop();
                                 PortToBeTested.OpenOks++;
-                                PortOpenSuccesses++;
+                                Interlocked.Increment(ref PortOpenSuccesses);
                                 PortToBeTested.TimeTakenToOpen_mS = PortOpenTimer.ElapsedMilliseconds;
 
                                 // A zero average marks a port with no successful open yet, so the
@@ -497,7 +497,7 @@ namespace WHTPortTesting
                             { 
                                 #region Open failed, re-try if possible...
                                 PortToBeTested.OpenFails++;
-                                PortOpenFailures++;
+                                Interlocked.Increment(ref PortOpenFailures);
 
                                 // Invoke is needed because this runs on a worker thread and the
                                 // list box must be touched on the UI thread.
@@ -510,7 +510,7 @@ namespace WHTPortTesting
                                 // the next attempt, so a retry starts from a fresh client or port.
                                 if (checkBoxUse32FeetLib.Checked)
                                 {
-                                    if (BTClient != null && BTClient.Connected) { BTClient.Close(); BTClient.Dispose(); BTClient = null; }
+                                    if (BTClient != null) { if (BTClient.Connected) { BTClient.Close(); } BTClient.Dispose(); BTClient = null; }
                                     if (BTStream != null) { BTStream.Close(); BTStream.Dispose(); BTStream = null; }
                                 }
                                 else
@@ -645,7 +645,7 @@ namespace WHTPortTesting
             #endregion
 
             #region Thread has been aborted...
-            ThreadCount--;
+            Interlocked.Decrement(ref ThreadCount);
             Console.WriteLine("TERMINATING THREAD, thread count is " + ThreadCount);
             #endregion
         }
@@ -695,6 +695,7 @@ namespace WHTPortTesting
             // The arguments ask for up to 255 devices, including authenticated and remembered ones
             // but not unknown ones. A device that has never been paired is therefore not listed.
             BluetoothDeviceInfo[] Devices = BTC.DiscoverDevices(255, true, true, false);
+            BTC.Dispose();
             foreach (BluetoothDeviceInfo D in Devices)
             {
                 // A null or empty filter list keeps every discovered device. A device whose name
