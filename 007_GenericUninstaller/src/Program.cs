@@ -184,8 +184,9 @@ namespace GenericUninstaller
                 }
                 else if (command.StartsWith("\"") && command.IndexOf('"', 1) > 0)
                 {
-                    process.StartInfo.FileName = command.Substring(1, command.IndexOf('"', 1) - 1);
-                    process.StartInfo.Arguments = command.Substring(command.IndexOf('"', 1) + 1).Trim();
+                    int quoteEnd = command.IndexOf('"', 1);
+                    process.StartInfo.FileName = command.Substring(1, quoteEnd - 1);
+                    process.StartInfo.Arguments = command.Substring(quoteEnd + 1).Trim();
                 }
                 else
                 {

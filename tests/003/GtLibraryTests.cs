@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using GtMonitorLibrary;
+using Keyence.AS.GTMonitor.Model.Data;
 using Keyence.AS.GTMonitor.Model.Sensor;
+using Keyence.AS.GTMonitor.Model.Sensor.Data;
+using Communication = Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication;
 using CommunicationSettingFactory = Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.CommunicationSettingFactory;
 using Keyence.AS.GTMonitor.Model.Sensor.Types;
 using Xunit;
@@ -104,7 +109,7 @@ namespace Tortavik.Tests {
             using(IDLUnit unit = ConnectEmu1()) {
                 unit.SetDynamicReadParameter(true, 10, 2);
                 unit.ResetDynamicReads();
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
                 Assert.Equal(10, unit.GetDynamicReadBufferingAddress());
                 Assert.Equal(Enumerable.Repeat(5000, 10).ToArray(), unit.GetDynamicReads(0, 10));
                 Assert.Equal(5000, unit.GetDynamicReadPeakValue());
@@ -144,7 +149,7 @@ namespace Tortavik.Tests {
                 unit.Disconnect();
                 Assert.Equal(ErrorType.ConnectionError, Error(() => unit.GetRawValues()));
                 unit.Dispose();
-                System.Threading.Thread.Sleep(200);
+                Thread.Sleep(200);
                 Assert.Equal(new[] { "87654321-000-GT2-H12" }, GtLibrary.GetUsbAmpIds());
             }
         }
@@ -217,13 +222,13 @@ namespace Tortavik.Tests {
             try {
                 ConnectedDevice("EMU1", device => {
                     amp.Dispose();
-                    Assert.True(System.Threading.SpinWait.SpinUntil(() => !device.IsConnected, 5000));
+                    Assert.True(SpinWait.SpinUntil(() => !device.IsConnected, 5000));
                     amp = UsbAmp(Emu1Port, false, "87654321");
                     Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(false).Result);
                     int responses = 0;
-                    device.ResponseRecieved += (s, e) => { if(e.Response.Command == "M0") System.Threading.Interlocked.Increment(ref responses); };
+                    device.ResponseRecieved += (s, e) => { if(e.Response.Command == "M0") Interlocked.Increment(ref responses); };
                     Assert.Equal(new[] { 12345 }, RawValues(device));
-                    System.Threading.Thread.Sleep(300);
+                    Thread.Sleep(300);
                     Assert.Equal(1, responses);
                 });
             } finally {
@@ -234,15 +239,15 @@ namespace Tortavik.Tests {
         [Fact]
         public void AFailedPresetWritesNoThresholdsToAController() {
             using(GtStandIn controller = new GtStandIn(0, false, "numbering=1", "sensor=1,0.1", "set=01,193,+000004006", "set=01,033,+000000000")) {
-                SensorDevice device = SensorManager.Instance.CreateSensorDevice(CommunicationSettingFactory.Create("GT2-DLEther", new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, controller.Port)));
-                device.SetSensorLibrary(new Keyence.AS.GTMonitor.Model.Data.UsbSensorLibrary());
+                SensorDevice device = SensorManager.Instance.CreateSensorDevice(CommunicationSettingFactory.Create("GT2-DLEther", new IPEndPoint(IPAddress.Loopback, controller.Port)));
+                device.SetSensorLibrary(new UsbSensorLibrary());
                 try {
                     Assert.Equal(new[] { ErrorStatus.None }, device.ConnectAsync(false).Result);
                     // An error reading, parsed as the device's replies are, leaves nothing to preset from.
-                    Assert.False(new Keyence.AS.GTMonitor.Model.Sensor.Data.OutputValue(true, "id", "+EEE.EEEE", device.SensorLibrary.GetMeasurementModule(0), device.SensorLibrary.SensorValueCoordinator).IsOK);
+                    Assert.False(new OutputValue(true, "id", "+EEE.EEEE", device.SensorLibrary.GetMeasurementModule(0), device.SensorLibrary.SensorValueCoordinator).IsOK);
                     int before = controller.Requests.Length;
                     device.Preset(0).Wait();
-                    System.Threading.Thread.Sleep(300);
+                    Thread.Sleep(300);
                     Assert.DoesNotContain(controller.Requests.Skip(before), c => c.StartsWith("SW"));
                 } finally {
                     SensorManager.Instance.DestorySensorDevice(device.DeviceId).Wait();
@@ -265,7 +270,8 @@ namespace Tortavik.Tests {
         [Fact]
         public void AFailedOpenOfASerialPortGivesTheOpensOwnError() {
             string missing = System.IO.Path.Combine(ProgramRunner.NewTempFolder(), "COM8");
-            foreach(var setting in new[] { CommunicationSettingFactory.Create(missing), CommunicationSettingFactory.Create("GT2-DLSerial", missing, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.BaudRateType.bps9600, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.ParityType.None, Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication.DataBitsType.Eight) }) {
+            ICommunicationSetting serial = CommunicationSettingFactory.Create("GT2-DLSerial", missing, Communication.BaudRateType.bps9600, Communication.ParityType.None, Communication.DataBitsType.Eight);
+            foreach(ICommunicationSetting setting in new[] { CommunicationSettingFactory.Create(missing), serial }) {
                 using(OpeningDevice device = new OpeningDevice(setting)) {
                     AggregateException failure = Assert.Throws<AggregateException>(() => device.Open().Wait());
                     Assert.IsAssignableFrom<System.IO.IOException>(failure.InnerException);
@@ -305,7 +311,7 @@ namespace Tortavik.Tests {
         }
 
         private static int[] RawValues(SensorDevice device) {
-            return device.ReadOutputValueAsync(System.Threading.CancellationToken.None).Result.Select(c => c.FixedValue).ToArray();
+            return device.ReadOutputValueAsync(CancellationToken.None).Result.Select(c => c.FixedValue).ToArray();
         }
 
         private sealed class Progress : Keyence.AS.GTMonitor.Common.IProgress<int> {

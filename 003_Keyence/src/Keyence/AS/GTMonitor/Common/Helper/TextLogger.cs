@@ -268,7 +268,10 @@ namespace Keyence.AS.GTMonitor.Common.Helper
             // file's (a second rotation within one second waits for the next second). If five
             // files are already tracked, the oldest is deleted before switching.
             string filePath;
-            while ((filePath = CreateLogPath()) == _logFileCollection.First()) Thread.Sleep(100);
+            while ((filePath = CreateLogPath()) == _logFileCollection.First())
+            {
+                Thread.Sleep(100);
+            }
             TruncateLogFiles(filePath);
             RefreshNewStream(filePath);
             _currentFileWriteByteLength = 0; // リセット
