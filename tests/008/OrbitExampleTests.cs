@@ -37,8 +37,11 @@ namespace Tortavik.Tests {
             return FormHost.Field<TextBox>(_form, "tbOutput").Text;
         }
 
+        /// <summary>Writes the edit beside the settings and then moves it over them, so a reading
+        /// taken meanwhile neither sees a half-written file nor keeps the write out.</summary>
         private void Edit(string from, string to) {
-            File.WriteAllText(_settings, File.ReadAllText(_settings).Replace(from, to));
+            File.WriteAllText(_settings + ".new", File.ReadAllText(_settings).Replace(from, to));
+            File.Replace(_settings + ".new", _settings, null);
         }
 
         [Fact]
@@ -78,7 +81,7 @@ namespace Tortavik.Tests {
             int before = FormHost.Invoke(() => Output().Length);
             FormHost.BeginClick(_form, "bNotifyAdd");
             Thread.Sleep(500);
-            File.AppendAllText(_settings, "module LT9 | probe | 9 | 0.9 | waiting\n");
+            Edit("module LT2 | probe | 20000 | 2.0 | burst\n", "module LT2 | probe | 20000 | 2.0 | burst\nmodule LT9 | probe | 9 | 0.9 | waiting\n");
             string output = FormHost.Invoke(() => Output().Substring(before));
             Assert.Contains("Waiting for module to notify", output);
             Assert.Contains("Module added.", output);
