@@ -7,7 +7,7 @@ namespace Tortavik.Tests {
         [Fact]
         public void DirectoryTemporaryFolderSetsThePropertyToTheProcessTemp() {
             string temp = ProgramRunner.NewTempFolder();
-            string exe = ProcessRunner.Built(Path.Combine("002_FetchFolderDirectories", "example"), "FetchFolderDirectoriesExample.exe");
+            string exe = ProcessRunner.Built(Path.Combine("FetchFolderDirectories", "example"), "FetchFolderDirectoriesExample.exe");
 
             Assert.Equal(0, ProcessRunner.Run(exe, "", new Dictionary<string, string> { { "temp", temp } }, out string output));
             Assert.Contains("ActionResult: Success", output);
