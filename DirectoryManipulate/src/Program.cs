@@ -16,8 +16,8 @@ namespace DirectoryManipulate {
         /// <param name="args">Command line arguments.</param>
         /// <returns>Return a <see cref="ReturnCode"/>.</returns>
         private static int Main(string[] args) {
-            // This stays NotExecuted only if something before the try block throws. Otherwise it
-            // becomes either Success or Failed.
+            // NotExecuted is only the initial value: the try block sets Success and its catch
+            // Failed.
             int rc = (int)ReturnCode.NotExecuted;
 
             // Display the command line arguments:
