@@ -9,7 +9,7 @@ namespace Tortavik.Tests {
         public static readonly string Root = FindRoot();
         public static readonly string Configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Name;
 
-        /// <summary>The output of a project of the solution, e.g. Built("007_GenericUninstaller", "GenericUninstaller.exe").</summary>
+        /// <summary>The output of a project of the solution, e.g. Built("GenericUninstaller", "GenericUninstaller.exe").</summary>
         public static string Built(string projectFolder, string file) {
             return Path.Combine(Root, projectFolder, "bin", Configuration, file);
         }

@@ -20,7 +20,7 @@ namespace Tortavik.Tests {
                 { "MONO_REGISTRY_PATH", Path.Combine(_folder, "registry") },
                 { "PATH", Path.Combine(ProcessRunner.Root, "stubs", "msi") + ":" + System.Environment.GetEnvironmentVariable("PATH") },
             };
-            return ProcessRunner.Run(ProcessRunner.Built("007_GenericUninstaller", "GenericUninstaller.exe"), arguments, environment, out output);
+            return ProcessRunner.Run(ProcessRunner.Built("GenericUninstaller", "GenericUninstaller.exe"), arguments, environment, out output);
         }
 
         private void AddUninstallEntry(string displayName, string uninstallString) {
