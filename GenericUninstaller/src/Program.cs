@@ -149,9 +149,9 @@ namespace GenericUninstaller
                     }
                 }
             }
-            // A missing -n leaves product null, and UninstallProdcut then returns false without
+            // A missing -n leaves product null, and UninstallProduct then returns false without
             // trying the -u command.
-            return UninstallProdcut(product, uninstallString); 
+            return UninstallProduct(product, uninstallString); 
         }
 
         /// <summary>
@@ -213,12 +213,13 @@ namespace GenericUninstaller
             return res;
         }
 
-        private static bool UninstallProdcut(string name, string uninstallFilename)
+        private static bool UninstallProduct(string name, string uninstallFilename)
         {
             int iIndex = 0;
             int nLength = 1024;
-            string sCode;
+            string sName;
             string sDisplayName;
+            string sUninstallString;
             StringBuilder sbUCode = new StringBuilder(39);
             StringBuilder sbPName = new StringBuilder(nLength);
             bool foundProduct = false;
@@ -240,14 +241,14 @@ namespace GenericUninstaller
                 // The return code is not checked; on failure sbPName keeps the previous product's
                 // name, which can then be compared again.
                 MsiGetProductInfo(sbUCode.ToString(), "ProductName", sbPName, ref nLength);
-                sCode = sbPName.ToString().ToUpper();
-                if (sCode.CompareTo(name.ToUpper()) == 0)
+                sName = sbPName.ToString().ToUpper();
+                if (sName.CompareTo(name.ToUpper()) == 0)
                 {
                     foundProduct = true;
                     // Level Default with state Absent asks Windows Installer to remove the whole
                     // product. Only a zero result counts as success, and the loop stops after the
                     // first name match either way.
-                    if (MsiConfigureProduct(sbUCode.ToString(), MsiInstallLevel.Default, MsiInstallState.Absent) == 0)
+                    if (MsiConfigureProduct(sbUCode.ToString(), MsiInstallLevel.Default, MsiInstallState.Absent) == (int)SystemError.ERROR_SUCCESS)
                     {
                         res = true;
                     }
@@ -279,17 +280,17 @@ namespace GenericUninstaller
                                 sDisplayName = (string)subKey.GetValue("DisplayName");
                                 if (!string.IsNullOrEmpty(sDisplayName))
                                 {
-                                    sCode = sDisplayName.ToUpper();
-                                    if (sCode.CompareTo(name.ToUpper()) == 0)
+                                    sName = sDisplayName.ToUpper();
+                                    if (sName.CompareTo(name.ToUpper()) == 0)
                                     {
-                                        sDisplayName = (string)subKey.GetValue("UninstallString");
+                                        sUninstallString = (string)subKey.GetValue("UninstallString");
                                         // A matching entry without an UninstallString does not
                                         // count as found, so the search goes on.
-                                        if (!string.IsNullOrEmpty(sDisplayName))
+                                        if (!string.IsNullOrEmpty(sUninstallString))
                                         {
                                             foundProduct = true;
                                            
-                                            if (ProcessCommand(sDisplayName))
+                                            if (ProcessCommand(sUninstallString))
                                             {
                                                 res = true;
                                             }
