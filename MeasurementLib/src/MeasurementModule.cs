@@ -51,12 +51,8 @@ namespace MeasurementLib
         public unsafe bool IsReverse
         {
             // Only a stored value of exactly 1 reads as true; any other number reads as false.
-            get { return psSetting->nReverse == 1 ? true : false; }
-            set
-            {
-                int reverse = value == true ? 1 : 0;
-                psSetting->nReverse = reverse;
-            }
+            get { return psSetting->nReverse == 1; }
+            set { psSetting->nReverse = value ? 1 : 0; }
         }
 
         public unsafe int Preset
@@ -79,12 +75,8 @@ namespace MeasurementLib
 
         public unsafe bool FiveOutEnabled
         {
-            get { return psSetting->n5OutON == 1 ? true : false; }
-            set
-            {
-                int n5OutON = value == true ? 1 : 0;
-                psSetting->n5OutON = n5OutON;
-            }
+            get { return psSetting->n5OutON == 1; }
+            set { psSetting->n5OutON = value ? 1 : 0; }
         }
 
         public unsafe int HI
@@ -119,12 +111,8 @@ namespace MeasurementLib
 
         public unsafe bool IsInch
         {
-            get { return psSetting->nNumber == 1 ? true : false; }
-            set
-            {
-                int nNumber = value == true ? 1 : 0;
-                psSetting->nNumber = nNumber;
-            }
+            get { return psSetting->nNumber == 1; }
+            set { psSetting->nNumber = value ? 1 : 0; }
         }
         #endregion public API
         #region helper
@@ -135,12 +123,12 @@ namespace MeasurementLib
         {
             if(psSetting != null)
             {
-                NativeMethods.delete((void*)psSetting);
+                NativeMethods.delete(psSetting);
                 psSetting = null;
             }
             if(psResult != null)
             {
-                NativeMethods.delete((void*)psResult);
+                NativeMethods.delete(psResult);
                 psResult = null;
             }
         }
@@ -213,10 +201,9 @@ namespace MeasurementLib
             previousRawValue = rawValue;
             // The previous pass/fail output is fed back into the native routine, which lets
             // hysteresis depend on the last state; it is 0 after construction or ResetExecute.
-            byte outputAliveEnabled = previousOutput;
             // Any nonzero previous output is passed as 1, so this flag is always 0 or 1.
-            int outputAliveEnabledValue = outputAliveEnabled > 0 ? 1 : 0;
-            NativeMethods.calcMeasExe(psSetting, rawValue, outputAliveEnabled, outputAliveEnabledValue, psResult);
+            int outputAliveEnabled = previousOutput > 0 ? 1 : 0;
+            NativeMethods.calcMeasExe(psSetting, rawValue, previousOutput, outputAliveEnabled, psResult);
 
             MeasurementResult measurementResult = new MeasurementResult();
 
