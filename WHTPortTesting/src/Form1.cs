@@ -137,19 +137,19 @@ namespace WHTPortTesting
             else
             {
                 dataGridViewStatus.Invalidate();
-                long AvTime = 0; int AvCoune = 0;
+                long AvTime = 0; int AvCount = 0;
                 // Averages only the ports that have a non-zero average, so untested ports do not
                 // drag the figure down. For example, ports at 1200 and 1800 plus one untested port
                 // give (1200 + 1800) / 2 = 1500 mS.
                 foreach (Port4Test PTT in PortsUnderTest) 
                 {
-                    if (PTT.AvTimeTakenToOpen_mS != 0) { AvCoune++; if (AvTime == 0) { AvTime = PTT.AvTimeTakenToOpen_mS; } else { AvTime += PTT.AvTimeTakenToOpen_mS; } } 
+                    if (PTT.AvTimeTakenToOpen_mS != 0) { AvCount++; if (AvTime == 0) { AvTime = PTT.AvTimeTakenToOpen_mS; } else { AvTime += PTT.AvTimeTakenToOpen_mS; } } 
                 }
-                if (AvCoune > 0) { AvTime /= AvCoune; }
+                if (AvCount > 0) { AvTime /= AvCount; }
                 
                 // The failure percentage is failures divided by successes, not by total attempts.
                 // For example, 5 failures and 20 successes shows 25.00%.
-                textBoxTestTotals.Text = $"Total OpenOks = { PortOpenSuccesses} (Av { AvTime / 1000.0} Sec to open), Total Failures = { PortOpenFailures} (Av { string.Format("{0:0.00}",(((double)PortOpenFailures / (double)PortOpenSuccesses) * 100.0))}% Failures)";
+                textBoxTestTotals.Text = $"Total OpenOks = { PortOpenSuccesses} (Av { AvTime / 1000.0} Sec to open), Total Failures = { PortOpenFailures} (Av { string.Format("{0:0.00}",(((double)PortOpenFailures / PortOpenSuccesses) * 100.0))}% Failures)";
             }
         }
 
@@ -210,8 +210,8 @@ namespace WHTPortTesting
             // without finding a port.
             for (int N = 0; N < (int)numericUpDownPortsAtATime.Value; N++) 
             {
-                System.Threading.Thread THread = new System.Threading.Thread(TestPort);
-                THread.Start();
+                System.Threading.Thread TestThread = new System.Threading.Thread(TestPort);
+                TestThread.Start();
                 // Thread starts are staggered by 100 mS so they do not all scan the port list at
                 // the same instant.
                 System.Threading.Thread.Sleep(SleepMaxDuration);
@@ -435,8 +435,7 @@ namespace WHTPortTesting
                                     // PortsUnderTest, which LoadPortsToTest does.
                                     if (BluetoothSecurity.PairRequest(BluetoothDevicesForTesting[PortsAccessed].DeviceAddress, null))
                                     {
-                                        Guid BlueGuid = BluetoothService.SerialPort;
-                                        BluetoothEndPoint BTEndPoint = new BluetoothEndPoint(BluetoothDevicesForTesting[PortsAccessed].DeviceAddress, BlueGuid);
+                                        BluetoothEndPoint BTEndPoint = new BluetoothEndPoint(BluetoothDevicesForTesting[PortsAccessed].DeviceAddress, BluetoothService.SerialPort);
                                         BTClient = new BluetoothClient();
                                         if (BTClient != null)
                                         {
