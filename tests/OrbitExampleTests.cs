@@ -13,7 +13,7 @@ namespace Tortavik.Tests {
         private readonly Form1 _form;
 
         public OrbitExampleTests() {
-            File.Copy(Path.Combine(ProcessRunner.Root, "008_OrbitDotNETCSharpExample", "orbit.conf"), _settings);
+            File.Copy(Path.Combine(ProcessRunner.Root, "OrbitDotNETCSharpExample", "orbit.conf"), _settings);
             Environment.SetEnvironmentVariable("ORBIT_SETTINGS", _settings);
             _form = FormHost.Invoke(() => {
                 Form1 form = new Form1();
