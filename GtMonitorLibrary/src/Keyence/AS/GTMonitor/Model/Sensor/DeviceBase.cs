@@ -90,7 +90,7 @@ public abstract class DeviceBase : IDisposable
 
 	public Task<ErrorStatus[]> ConnectAsync(bool needResetCheck = false)
 	{
-		// Responses are dropped by EndPoint_RawRecieved until the initialization continuation sets
+		// Responses are dropped by EndPoint_DeviceResponseRecieved until the initialization continuation sets
 		// this flag again.
 		_inilialized = false;
 		LoggerManager.Logger.LogDebug("[DeviceBase]ConnectAsync()[{0}]", DeviceId);
@@ -107,8 +107,8 @@ public abstract class DeviceBase : IDisposable
 				// The handler is attached only after a successful initialization. DisconnectAsync
 				// detaches it before closing; a connection that dropped on its own still has it, so
 				// it is detached first and never attached twice.
-				EndPoint.DeviceResponseRecieved -= EndPoint_RawRecieved;
-				EndPoint.DeviceResponseRecieved += EndPoint_RawRecieved;
+				EndPoint.DeviceResponseRecieved -= EndPoint_DeviceResponseRecieved;
+				EndPoint.DeviceResponseRecieved += EndPoint_DeviceResponseRecieved;
 				this.ConnectedChanged(this, new ConnectedChangedEventArgs(DeviceId, IsConnected));
 				// One status per sensor, in SensorDescriptions order.
 				return (from c in task.Result.SensorDescriptions
@@ -126,7 +126,7 @@ public abstract class DeviceBase : IDisposable
 		return _lockSlim.ReadLockSection(delegate
 		{
 			LoggerManager.Logger.LogDebug("[DeviceBase]DisconnectAsync()[{0}]", DeviceId);
-			EndPoint.DeviceResponseRecieved -= EndPoint_RawRecieved;
+			EndPoint.DeviceResponseRecieved -= EndPoint_DeviceResponseRecieved;
 			return EndPoint.CloseAsync().ContinueWithSync((Task<bool> _) => {
 				this.ConnectedChanged(this, new ConnectedChangedEventArgs(DeviceId, IsConnected));
 				// Reports the state after closing, so false means closed.
@@ -211,7 +211,7 @@ public abstract class DeviceBase : IDisposable
 		return CriticalSection(() => EndPoint.ChangeAmpLedStateCommand(value));
 	}
 
-	private void EndPoint_RawRecieved(object sender, DeviceResponseEventArgs e)
+	private void EndPoint_DeviceResponseRecieved(object sender, DeviceResponseEventArgs e)
 	{
 		if (_inilialized)
 		{

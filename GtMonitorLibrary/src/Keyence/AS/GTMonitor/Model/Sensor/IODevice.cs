@@ -94,7 +94,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
 
                 // Items are sent one after another, each waiting for its response before the next
                 // starts.
-                var sendAndValues = data.ToArray();
+                var values = data.ToArray();
                 Func<int, DeviceResponse, DeviceResponse> progressFunc = (i, response) => response;
                 if (progress != null)
                 {
@@ -102,13 +102,13 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                     {
                         // The percentage is taken before each item is sent, so it runs from 0 up
                         // to below 100; with 4 items it reports 0, 25, 50, 75.
-                        progress.Report(c * 100 / sendAndValues.Length);
+                        progress.Report(c * 100 / values.Length);
                         return response;
                     };
                 }
 
                 return new WriteDataResponse(task.Result,
-                    sendAndValues.Select((c, i)
+                    values.Select((c, i)
                         => progressFunc(i, this.EndPoint.SingleWriteCommandAsync(0, c.Key, c.Value).Result)).ToArray());
             });
         }
@@ -130,8 +130,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
             {
                 // Settings whose read returned an error are left out, so the result may hold fewer
                 // entries than were asked for.
-                return new DataValueStore(values.Select((_, i) => 
-                        progressFunc(i, CriticalSection(() => this.EndPoint.SingleReadCommandAsync(0, _)).Result))
+                return new DataValueStore(values.Select((dataNo, i) => 
+                        progressFunc(i, CriticalSection(() => this.EndPoint.SingleReadCommandAsync(0, dataNo)).Result))
                     .Where(c => c.IsError == false)
                     .Select(c => new SingleReadData(c))
                     .Select(c => new KeyValuePair<int, string>(c.DataNo, c.ValueText)).ToDictionary(c => c.Key, c => c.Value));

@@ -176,7 +176,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                         .Concat(
                             values
                                 .Where(c => _sensorLibrary.IsNeedSensorSend(c))
-                                .Select((_, i) => progressFunc(i, CriticalSection(() => EndPoint.SingleReadCommandAsync(sensorNo, _)).Result))
+                                .Select((dataNo, i) => progressFunc(i, CriticalSection(() => EndPoint.SingleReadCommandAsync(sensorNo, dataNo)).Result))
                                 .Where(c => !c.IsError)
                                 .Select(c => new SingleReadData(c))
                                 .Select(c => new KeyValuePair<int, string>(c.DataNo, c.ValueText)))
@@ -257,7 +257,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor
                 };
 
             return sensorData
-                .Select((_, i) => progressFunc(i, CriticalSection(() => EndPoint.SingleWriteCommandAsync(sensorNo, _.Key, _.Value)).Result)).ToArray();
+                .Select((pair, i) => progressFunc(i, CriticalSection(() => EndPoint.SingleWriteCommandAsync(sensorNo, pair.Key, pair.Value)).Result)).ToArray();
         }
 
         public void SetSensorLibrary(ISensorLibrary library)

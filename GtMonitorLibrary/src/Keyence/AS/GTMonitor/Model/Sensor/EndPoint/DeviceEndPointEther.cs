@@ -255,9 +255,9 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 	  else // Emulator
 	  {
 		return this.ReadOutputValueAsyncCommandAsync(CancellationToken.None, COMMAND_INITIAL_RESET)
-		  .ContinueWithSync(response =>
+		  .ContinueWithSync(task =>
 		{
-		  if (response.Result.IsError) { return DeviceDescription.OfflineDescription; }
+		  if (task.Result.IsError) { return DeviceDescription.OfflineDescription; }
 
 		  String topRevision = String.Empty;
 		  String ampType = String.Empty;
@@ -266,44 +266,44 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 		  String headSerialNo = String.Empty;
 		  try
 		  {
-			DeviceResponse response1 = this.SingleReadCommandAsync(0, COMMAND_AMP_TYPE).Result;
-			if (!response1.IsError)
+			DeviceResponse response = this.SingleReadCommandAsync(0, COMMAND_AMP_TYPE).Result;
+			if (!response.IsError)
 			{
-			  ampType = new SingleReadData(response1).ValueText.TrimEnd();
+			  ampType = new SingleReadData(response).ValueText.TrimEnd();
 			}
 
-			response1 = this.SingleReadCommandAsync(0, COMMAND_AMP_REVISION).Result;
-			if (!response1.IsError)
+			response = this.SingleReadCommandAsync(0, COMMAND_AMP_REVISION).Result;
+			if (!response.IsError)
 			{
-			  topRevision = new SingleReadData(response1).ValueText;
+			  topRevision = new SingleReadData(response).ValueText;
 			}
 
-			response1 = this.SingleReadCommandAsync(0, COMMAND_AMP_SERIAL).Result;
-			if (!response1.IsError)
+			response = this.SingleReadCommandAsync(0, COMMAND_AMP_SERIAL).Result;
+			if (!response.IsError)
 			{
-			  topSerialNo = new SingleReadData(response1).ValueText;
+			  topSerialNo = new SingleReadData(response).ValueText;
 			}
 
 			if (deviceType == DeviceTypes.Sensor)
 			{
-			  response1 = this.SingleReadCommandAsync(0, COMMAND_HEAD_TYPE).Result;
-			  if (!response1.IsError)
+			  response = this.SingleReadCommandAsync(0, COMMAND_HEAD_TYPE).Result;
+			  if (!response.IsError)
 			  {
-				headType = new SingleReadData(response1).ValueText;
+				headType = new SingleReadData(response).ValueText;
 			  }
 			}
 
 			// Reads are chained with .Result one after another. The send/receive path pairs
 			// replies to requests, so they must not overlap.
-			return new DeviceDescription(ampType, topRevision, topSerialNo, false, Enumerable.Range(0, response.Result.Value.Split(',').Length)
+			return new DeviceDescription(ampType, topRevision, topSerialNo, false, Enumerable.Range(0, task.Result.Value.Split(',').Length)
 			  .Select(i =>
 			{
 			  if (deviceType == DeviceTypes.Sensor)
 			  {
-				response1 = this.SingleReadCommandAsync(i, COMMAND_HEAD_SERIAL).Result;
-				if (!response1.IsError)
+				response = this.SingleReadCommandAsync(i, COMMAND_HEAD_SERIAL).Result;
+				if (!response.IsError)
 				{
-				  headSerialNo = new SingleReadData(response1).ValueText;
+				  headSerialNo = new SingleReadData(response).ValueText;
 				}
 			  }
 
@@ -454,16 +454,16 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 		.ContinueWithSync(task =>
 	  {
 		SingleReadData data = new SingleReadData(task.Result);
-		ErrorStatus LV = ErrorStatus.Offline;
+		ErrorStatus status = ErrorStatus.Offline;
 		Int32 value;
 		// The status is the last five characters of the value. A value that does not parse as a
 		// number leaves the status Offline.
 		if (Int32.TryParse(data.ValueText.Substring(data.ValueText.Length - 5, 5), out value))
 		{
-		  LV = (ErrorStatus)value;
+		  status = (ErrorStatus)value;
 		}
 
-		return LV;
+		return status;
 	  });
 	}
 

@@ -14,8 +14,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
         internal static DeviceEndPointBase Create(ICommunicationSetting setting)
         {
             // Emulation settings are checked first, whatever Type they report.
-            var setting_c = setting as CommunicationSettingEmulation;
-            if ( setting_c != null ) return new EmulationEndPoint( setting_c );
+            var emulationSetting = setting as CommunicationSettingEmulation;
+            if ( emulationSetting != null ) return new EmulationEndPoint( emulationSetting );
 
 
             switch ( setting.Type )

@@ -337,14 +337,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                             throw new InvalidOperationException();
                         }
                         headRange = new SingleReadData(headRangeRet).ValueText;
-                        headRangeRet = SingleReadCommandAsync(dataNo: COMMAND_HEAD_SERIAL).Result;
-                        if (headRangeRet.IsError)
+                        var headSerialRet = SingleReadCommandAsync(dataNo: COMMAND_HEAD_SERIAL).Result;
+                        if (headSerialRet.IsError)
                         {
                             throw new InvalidOperationException();
                         }
-                        if (!headRangeRet.IsError)
+                        if (!headSerialRet.IsError)
                         {
-                            headSerialNo = new SingleReadData(headRangeRet).ValueText;
+                            headSerialNo = new SingleReadData(headSerialRet).ValueText;
                         }
                         // The status is read only after the range and serial, so all three values
                         // come from the same attempt when the restart condition is checked below.

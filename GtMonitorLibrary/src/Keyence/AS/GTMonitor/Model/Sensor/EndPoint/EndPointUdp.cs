@@ -278,16 +278,16 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                         return response;
                     }
 
-                    int portNo1;
+                    int currentPortNo;
                     // A port reply that does not parse as an integer is reported as the synthetic
                     // error response.
-                    if (!int.TryParse(new SingleReadData(response).ValueText, out portNo1))
+                    if (!int.TryParse(new SingleReadData(response).ValueText, out currentPortNo))
                     {
                         return ERROR_RESPONSE;
                     }
 
                     // The port is written only when it differs, which avoids needless writes.
-                    if (portNo1 != portNo)
+                    if (currentPortNo != portNo)
                     {
                         response = SingleWriteCommandAsync(0, COMMAND_PORT_NO, _coodinator.ToSensorSendString(portNo), token, timeoutSecconds).Result;
                         if (response.IsError)
@@ -350,7 +350,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
         {
             // An IPv6 address gives 16 bytes and only the first 4 are compared and written. An
             // address shorter than 4 bytes throws at the indexing below.
-            var bbytesetIp = ipAddress.GetAddressBytes();
+            var setIpBytes = ipAddress.GetAddressBytes();
             var ips = new byte[4];
 
             // Each address is stored as four consecutive parameters starting at getCommandNo, one
@@ -401,7 +401,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
             // When all four octets already match, the last read reply is returned as success and
             // nothing is written.
-            if (bbytesetIp.Take(4).SequenceEqual(ips))
+            if (setIpBytes.Take(4).SequenceEqual(ips))
             {
                 //すでに設定されている場合はtrue
                 return response;
@@ -409,25 +409,25 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
             // Octets are written to setCommandNo through setCommandNo+3 in order. An error
             // part-way leaves the earlier octets changed.
-            response = SingleWriteCommandAsync(0, setCommandNo, _coodinator.ToSensorSendString(bbytesetIp[0]), token, timeoutSecconds).Result;
+            response = SingleWriteCommandAsync(0, setCommandNo, _coodinator.ToSensorSendString(setIpBytes[0]), token, timeoutSecconds).Result;
             if (response.IsError)
             {
                 return response;
             }
 
-            response = SingleWriteCommandAsync(0, setCommandNo + 1, _coodinator.ToSensorSendString(bbytesetIp[1]), token, timeoutSecconds).Result;
+            response = SingleWriteCommandAsync(0, setCommandNo + 1, _coodinator.ToSensorSendString(setIpBytes[1]), token, timeoutSecconds).Result;
             if (response.IsError)
             {
                 return response;
             }
 
-            response = SingleWriteCommandAsync(0, setCommandNo + 2, _coodinator.ToSensorSendString(bbytesetIp[2]), token, timeoutSecconds).Result;
+            response = SingleWriteCommandAsync(0, setCommandNo + 2, _coodinator.ToSensorSendString(setIpBytes[2]), token, timeoutSecconds).Result;
             if (response.IsError)
             {
                 return response;
             }
 
-            return SingleWriteCommandAsync(0, setCommandNo + 3, _coodinator.ToSensorSendString(bbytesetIp[3]), token, timeoutSecconds).Result;
+            return SingleWriteCommandAsync(0, setCommandNo + 3, _coodinator.ToSensorSendString(setIpBytes[3]), token, timeoutSecconds).Result;
         }
 
         /// <summary>
@@ -444,12 +444,12 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
             try
             {
                 // Any state other than Off is sent as on.
-                var sensor = (value == AmpLedValueType.Off) ?
+                var ledValue = (value == AmpLedValueType.Off) ?
                     "+000000000" :
                     "+000000001";
 
                 // Command 350 drives the amplifier LED.
-                var task = SingleWriteCommandAsync(0, 350, sensor, token, timeoutSecconds);
+                var task = SingleWriteCommandAsync(0, 350, ledValue, token, timeoutSecconds);
 
                 // Only a task that has already faulted at this moment is replaced. A fault that
                 // happens later still reaches the caller.
@@ -517,13 +517,13 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                         return response;
                     }
 
-                    int portNo1;
-                    if (!int.TryParse(new SingleReadData(response).ValueText, out portNo1))
+                    int currentPortNo;
+                    if (!int.TryParse(new SingleReadData(response).ValueText, out currentPortNo))
                     {
                         return ERROR_RESPONSE;
                     }
 
-                    if (portNo1 == portNo)
+                    if (currentPortNo == portNo)
                     {
                         return response;
                     }

@@ -20,7 +20,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.IODeviceModule
         /// This placeholder module is used until the real settings are loaded. It never asks for a
         /// trigger or a preset, and every output status value is 0.
         /// </summary>
-        public bool IsTriggerRequired(string unitId, InputStatusType inputStatus)
+        public bool IsTriggerRequired(string deviceId, InputStatusType inputStatus)
         {
             return false;
         }
