@@ -315,16 +315,16 @@ namespace GtMonitorLibrary
 
 				// Zero-padded to two digits, so 7 becomes "07". Each reply is checked before the
 				// next write, and the first failure stops the rest.
-				var res2 = device.SingleWriteCommandAsync(0, 305, value: interval.ToString("00"));
-				if (res2.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
+				var intervalResult = device.SingleWriteCommandAsync(0, 305, value: interval.ToString("00"));
+				if (intervalResult.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
 
 				// Zero-padded to four digits, so 360 becomes "0360".
-				var res1 = device.SingleWriteCommandAsync(0, 303, value: bufferSize.ToString("0000"));
-				if (res1.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
+				var bufferSizeResult = device.SingleWriteCommandAsync(0, 303, value: bufferSize.ToString("0000"));
+				if (bufferSizeResult.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
 
 				var val = (isOnshot ? "1" : "0");
-				var res3 = device.SingleWriteCommandAsync(0, 304, value: val);
-				if (res3.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
+				var oneShotResult = device.SingleWriteCommandAsync(0, 304, value: val);
+				if (oneShotResult.Result.IsError) throw new GtLibraryException(ErrorType.ParameterError);
 			}
 			catch (GtLibraryException)
 			{
