@@ -1,3 +1,5 @@
+using Keyence.AS.GTMonitor.Model.Sensor.Data;
+
 namespace Keyence.AS.GTMonitor.Model.Common
 {
     /// <summary>
@@ -9,12 +11,12 @@ namespace Keyence.AS.GTMonitor.Model.Common
         public static UnitManager Instance { get { return INSTANCE; } }
 
         public int UnitType { get; private set; }
-        public bool IsInch { get { return UnitType == 1; } }
+        public bool IsInch { get { return UnitType == Constants.UNIT_TYPE_INCH; } }
 
         public int DisplayFloatPoint { get; private set; }
 
         private UnitManager() {
-            SetUnitType(0);
+            SetUnitType(Constants.UNIT_TYPE_MM);
         }
 
 

@@ -193,7 +193,7 @@ public abstract class DeviceBase : IDisposable
 			// sensorNo indexes SensorDescriptions. The cached status is updated before
 			// ErrorOccurred is raised for any nonzero status.
 			Description.SensorDescriptions[sensorNo].ErrorStatus = task.Result;
-			if (task.Result != 0)
+			if (task.Result != ErrorStatus.None)
 			{
 				OnErrorOccurred(new ErrorOccurredEventArgs());
 			}

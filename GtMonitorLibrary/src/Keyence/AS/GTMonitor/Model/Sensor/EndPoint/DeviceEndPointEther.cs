@@ -226,7 +226,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 
 	  if (!this._isEmulation) // SensorController
 	  {
-		return this.ReadOutputValueAsyncCommandAsync(CancellationToken.None, COMMAND_INITIAL_RESET)
+		return this.ReadOutputValueAsyncCommandAsync(CancellationToken.None, 5)
 		  .ContinueWithSync(task =>
 		{
 		  CommunicationSettingEthernet setting = (CommunicationSettingEthernet)this.Setting;
@@ -247,14 +247,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 			// Four hex characters starting at index 6 of the reply value are the product code. For
 			// example, "4006" there parses to 0x4006. Only listed products are queried for their
 			// error status, and all others are reported offline.
-			return new SensorDescription(setting.TypeCode, GetSensorId(this.Setting.Id, i), String.Empty, VALID_PRODUCTS.Contains(Int32.Parse(new SingleReadData(response).ValueText.Substring(0x06, 0x04), NumberStyles.AllowHexSpecifier)) ? this.GetErrorStatusAsync(i, CancellationToken.None, 0x5).Result : ErrorStatus.Offline);
+			return new SensorDescription(setting.TypeCode, GetSensorId(this.Setting.Id, i), String.Empty, VALID_PRODUCTS.Contains(Int32.Parse(new SingleReadData(response).ValueText.Substring(6, 4), NumberStyles.AllowHexSpecifier)) ? this.GetErrorStatusAsync(i, CancellationToken.None, 5).Result : ErrorStatus.Offline);
 		  })
 			.ToArray());
 		});
 	  }
 	  else // Emulator
 	  {
-		return this.ReadOutputValueAsyncCommandAsync(CancellationToken.None, COMMAND_INITIAL_RESET)
+		return this.ReadOutputValueAsyncCommandAsync(CancellationToken.None, 5)
 		  .ContinueWithSync(task =>
 		{
 		  if (task.Result.IsError) { return DeviceDescription.OfflineDescription; }
@@ -307,7 +307,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 				}
 			  }
 
-			  ErrorStatus err = this.GetErrorStatusAsync(i, CancellationToken.None, 0x5).Result;
+			  ErrorStatus err = this.GetErrorStatusAsync(i, CancellationToken.None, 5).Result;
 			  return new SensorDescription(headType, headSerialNo, "000", err);
 			})
 			  .ToArray());
@@ -431,14 +431,14 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
 	  }
 
 	  // The LED value is sent as two uppercase hex digits, for example 10 becomes "0A".
-	  return this.SingleWriteCommandAsync(0x0, 0x3a, ((Int32)value).ToString("X2"));
+	  return this.SingleWriteCommandAsync(0, 0x3a, ((Int32)value).ToString("X2"));
 	}
 
 	public override Task<DeviceResponse> ChangeAmpLedStateCommand(AmpLedValueType value)
 	{
 	  if (this._isEmulation)
 	  {
-		return this.SingleWriteCommandAsync(0x0, 0x3b, ((Int32)value).ToString("X1"));
+		return this.SingleWriteCommandAsync(0, 0x3b, ((Int32)value).ToString("X1"));
 	  }
 	  else
 	  {

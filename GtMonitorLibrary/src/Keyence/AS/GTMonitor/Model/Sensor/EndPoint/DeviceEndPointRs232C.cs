@@ -184,11 +184,11 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
                             var deviceResponse = SingleReadCommandAsync(99, 60 + i).Result;
 
                             return new SensorDescription(setting.TypeCode, GetSensorId( Setting.Id, i ), string.Empty,
-                                            (ErrorStatus) (deviceResponse.IsError ||
-                                                           int.Parse( new SingleReadData( deviceResponse ).ValueText ) !=
-                                                           GT2_PRODUCT_CODE
-                                                   ? 0xff
-                                                   : (int) GetErrorStatusAsync( i, CancellationToken.None, 5 ).Result));
+                                            deviceResponse.IsError ||
+                                            int.Parse( new SingleReadData( deviceResponse ).ValueText ) !=
+                                            GT2_PRODUCT_CODE
+                                                   ? ErrorStatus.Offline
+                                                   : GetErrorStatusAsync( i, CancellationToken.None, 5 ).Result);
                         } );
 
                         return new DeviceDescription(setting.TypeCode, string.Empty, string.Empty,

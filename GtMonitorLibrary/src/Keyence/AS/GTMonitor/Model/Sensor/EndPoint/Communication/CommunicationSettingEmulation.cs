@@ -1,4 +1,5 @@
 using System.Net;
+using Keyence.AS.GTMonitor.Model.Sensor.Data;
 using Keyence.AS.GTMonitor.Model.Sensor.Types;
 
 namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication
@@ -42,7 +43,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication
             Type = CommunicationType.Usb;
             PortName = portName;
             Id = PortName;
-            IpEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 30030 + int.Parse(PortName.Substring(3)));
+            IpEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), Constants.USB_PORT_START_NUM + int.Parse(PortName.Substring(3)));
         }
 
         public CommunicationSettingEmulation(string typeCode, string portName, BaudRateType baudRate, ParityType parity, DataBitsType dataBits)
@@ -55,7 +56,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication
             DataBits = dataBits;
 
             Id = PortName;
-            IpEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 30030 + int.Parse(PortName.Substring(3)));
+            IpEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), Constants.USB_PORT_START_NUM + int.Parse(PortName.Substring(3)));
         }
     }
 }

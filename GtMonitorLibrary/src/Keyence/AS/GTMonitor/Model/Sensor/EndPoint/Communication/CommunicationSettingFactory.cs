@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Keyence.AS.GTMonitor.Model.Sensor.Data;
 using Keyence.AS.GTMonitor.Model.Sensor.Types;
 
 namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication
@@ -12,7 +13,7 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication
         /// </summary>
         public static ICommunicationSetting Create(string typeCode, IPEndPoint endPoint)
         {
-            if (endPoint.Address.Equals(IPAddress.Loopback) && 30070 <= endPoint.Port && endPoint.Port < 30078)
+            if (endPoint.Address.Equals(IPAddress.Loopback) && Constants.ETHERNET_PORT_START_NUM <= endPoint.Port && endPoint.Port < Constants.ETHERNET_PORT_START_NUM + Constants.ETHERNET_SERVER_COUNT)
             {
                 return new CommunicationSettingEmulation(typeCode, endPoint);
             }
