@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using Keyence.AS.GTMonitor.Common;
 using Keyence.AS.GTMonitor.Common.Extensions;
 using Keyence.AS.GTMonitor.Model.Sensor.Data;
 using Keyence.AS.GTMonitor.Model.Sensor.EndPoint.Communication;
@@ -340,12 +341,12 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
             return _connectEndPoint.ToFirmwareUpdateMode();
         }
 
-        public override Task<bool> SendFirmwareFile(byte[] data, Keyence.AS.GTMonitor.Common.IProgress<int> progress)
+        public override Task<bool> SendFirmwareFile(byte[] data, IProgress<int> progress)
         {
             return _connectEndPoint.SendFirmwareFile(data, progress);
         }
 
-        public override Task<byte[]> ReciveFirmwareFile(Keyence.AS.GTMonitor.Common.IProgress<int> progress)
+        public override Task<byte[]> ReciveFirmwareFile(IProgress<int> progress)
         {
             return _connectEndPoint.ReciveFirmwareFile(progress);
         }

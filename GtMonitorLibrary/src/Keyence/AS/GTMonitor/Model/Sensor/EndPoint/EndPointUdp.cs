@@ -108,8 +108,8 @@ namespace Keyence.AS.GTMonitor.Model.Sensor.EndPoint
             // source.
             _client.Connect(_endPoint);
 
-            // The coordinator formats every value written on this channel. Its argument of 9 is
-            // passed as shown.
+            // The coordinator formats every value written on this channel, with a value length
+            // of 9.
             _coodinator = new SensorValueCoordinator(9);
         }
         #endregion
